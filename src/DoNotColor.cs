@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marker to prevent some sprites from being included in the recoloring system
+public class DoNotColor : MonoBehaviour
+{
+}

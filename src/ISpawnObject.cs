@@ -1,0 +1,8 @@
+/// <summary>
+/// Spawned objects that can be deactivated or discarded.
+/// </summary>
+interface ISpawnObject
+{
+	void Deactivate();
+	void Discard();
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class LauncherTorpedo : Launcher
+{
+    protected override void PlayLaunchSound()
+    {
+        if (Ship)
+            Ship.PlayTorpedoSound(Level);
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Behaves the same as ProjectileMissile.
+/// </summary>
+public class ProjectileMissileMini : ProjectileMissile {}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Behaves the same as Projectile.
+/// </summary>
+public class ProjectileTorpedo : Projectile {}

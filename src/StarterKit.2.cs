@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Template entry: quantity copies of prefab at the given level.
+/// </summary>
+[System.Serializable]
+public struct StarterKitUnit
+{
+	public Unit prefab;
+	public int quantity;
+	public int level;
+}
+
+[System.Serializable]
+public struct DialogueList
+{
+	public Dialogue[] list;
+}
