@@ -94,6 +94,7 @@ public class AITurret : Ship, ISpawnObject {
 
         this.UpdateMass();
 
+        this.hasWeapons = HasWeapons();
         ResetBehavior();
     }
 

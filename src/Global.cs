@@ -1170,10 +1170,10 @@ public class Global : MonoBehaviour
 		{
 			// generate a human-readable string representing the hex code for this spawned ship's level color
 			Color32 color = levelColors[level];
-			string hexR = color.r.ToString("X"); // format the color component using hexadecimal
-			string hexG = color.g.ToString("X");
-			string hexB = color.b.ToString("X");
-			string hexA = color.a.ToString("X");
+			string hexR = color.r.ToString("X2"); // format the color component using hexadecimal
+			string hexG = color.g.ToString("X2");
+			string hexB = color.b.ToString("X2");
+			string hexA = color.a.ToString("X2");
 			string hex = hexR + hexG + hexB + hexA;
 			
 			spawnedShipCaptionText = "<color=#" + hex + ">" + "Level " + (level + 1) + "</color>";
@@ -1556,6 +1556,8 @@ public class Global : MonoBehaviour
 			{
 				currencyReward = Mathf.RoundToInt(currencyReward * aiRewardNemesisFactor);
 			}
+			PickupCash cash = Instantiate(refs.cashPickupPrefab, aiShip.transform.position, Quaternion.identity) as PickupCash;
+			cash.value = currencyReward;
 
 			if (aiShip.Level >= levelCount)
 			{
@@ -2650,10 +2652,10 @@ public class Global : MonoBehaviour
 		
 		// generate a human-readable string representing the hex code for the next level's color
 		Color32 color = levelColors[nextup];
-		string hexR = color.r.ToString("X"); // format the color component using hexadecimal
-		string hexG = color.g.ToString("X");
-		string hexB = color.b.ToString("X");
-		string hexA = color.a.ToString("X");
+		string hexR = color.r.ToString("X2"); // format the color component using hexadecimal
+		string hexG = color.g.ToString("X2");
+		string hexB = color.b.ToString("X2");
+		string hexA = color.a.ToString("X2");
 		string hex = hexR + hexG + hexB + hexA;
 
 		string objectiveText = "Destroy a <color=#" + hex + ">Level " + (nextup + 1) + (nextup < instance.levelCount ? "+" : string.Empty) + "</color> enemy";

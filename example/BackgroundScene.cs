@@ -1,0 +1,6 @@
+using UnityEngine;
+
+static class BackgroundScene {
+	public static void Build() {
+	}
+}

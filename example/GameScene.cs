@@ -1,0 +1,6 @@
+using UnityEngine;
+
+static class GameScene {
+	public static void Build() {
+	}
+}
