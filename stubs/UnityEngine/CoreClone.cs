@@ -74,7 +74,15 @@ namespace UnityEngine
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
 			Type t = v.GetType();
-			if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate || depth > 8) return v;
+			if (v is Delegate del) {
+				// listeners on objects of the clone go to their copies, as Unity remaps persistent listeners
+				Delegate r = null;
+				foreach (Delegate one in del.GetInvocationList())
+					r = Delegate.Combine(r, one.Target != null && map.TryGetValue(one.Target, out object tgt)
+						? Delegate.CreateDelegate(t, tgt, one.Method) : one);
+				return r;
+			}
+			if (t.IsPrimitive || t.IsEnum || v is string || depth > 8) return v;
 			if (t.IsValueType) {
 				if (IsStandIn(t) || t.Namespace?.StartsWith("System") == true) return v;
 				object box = RuntimeHelpers.GetUninitializedObject(t);
