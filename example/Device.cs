@@ -123,6 +123,8 @@ public class Device
 			InputDevice.mousePosition = Vector3.Lerp(from, end, (float)i / DragFrames);
 			Frames(1);
 		}
+		// held there for a second, as a hand waits for the module to follow the pointer
+		Frames(30);
 		InputDevice.SetMouseButton(0, false);
 		Frames(1);
 	}
