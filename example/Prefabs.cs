@@ -16,7 +16,7 @@ static class Prefabs
 	static StarterKit[] kits;
 
 	static Sprite blank;
-	static GameObject spark, boom, jet, stun, ping;
+	static GameObject spark, boom, jet, heartJet, stun, ping;
 
 	public static void Build(Global global)
 	{
@@ -29,6 +29,9 @@ static class Prefabs
 		boom = Effect("Explosion");
 		jet = Effect("Jet", false);
 		jet.AddComponent<TrailRenderer>();
+		heartJet = Effect("HeartJet", false);
+		heartJet.AddComponent<TrailRenderer>();
+		heartJet.AddComponent<HeartThruster>();
 		stun = Effect("StunEffect", false);
 		ping = Effect("RadarPing", false);
 		r.healEffectPrefab = Particles("HealEffect", null);
@@ -98,19 +101,25 @@ static class Prefabs
 		r.bonusManagerPrefab = bonusManager;
 
 		// Projectiles, one kind (or more) per launcher
-		Projectile laser = Shot<Projectile>("Laser", 30, 1, 0.25f);
+		Projectile laser = Shot<Projectile>("Laser", 20, 0.75f, 0.25f);
 		laser.variantSprites = new[] { SceneKit.BlankSprite("Laser1"), SceneKit.BlankSprite("Laser2") };
-		Projectile heavyLaser = Shot<Projectile>("HeavyLaser", 30, 1, 0.5f);
-		Projectile spray = Shot<Projectile>("Spray", 20, 0.5f, 0.1f);
-		Projectile flame = Shot<Projectile>("Flame", 12, 0.5f, 0.1f);
+		Projectile heavyLaser = Shot<Projectile>("HeavyLaser", 20, 1, 0.5f);
+		Projectile spray = Shot<Projectile>("Spray", 16, 0.5f, 0.1f);
+		Projectile flame = Shot<Projectile>("Flame", 10, 0.5f, 0.1f);
 		flame.piercing = true;
-		ProjectileTorpedo torpedo = Shot<ProjectileTorpedo>("Torpedo", 15, 2, 1f);
+		ProjectileTorpedo torpedo = Shot<ProjectileTorpedo>("Torpedo", 12, 1.5f, 1f);
 		ProjectileMissile missile = Missile<ProjectileMissile>("Missile", 0.75f);
 		ProjectileMissileMini miniMissile = Missile<ProjectileMissileMini>("MiniMissile", 0.3f);
 		ProjectileMissileMega megaMissile = Missile<ProjectileMissileMega>("MegaMissile", 1.5f);
 		megaMissile.explodeRadius = 2;
 		megaMissile.explodeEffectPrefab = boom;
 		ProjectileMine mine = Mine<ProjectileMine>("Mine", true);
+		// Shots come from the scene's ObjectPoolManager (awake by now); mines are not pooled, since a mine that
+		// exploded once never explodes again.
+		ObjectPoolManager pools = UnityEngine.Object.FindObjectOfType<ObjectPoolManager>();
+		if (pools)
+			foreach (Projectile p in new[] { laser, heavyLaser, spray, flame, torpedo, missile, miniMissile, megaMissile })
+				pools.objectPools.Add(new ObjectPool { pooledObject = p.gameObject, pooledAmount = 0, pool = new List<GameObject>() });
 
 		// Hearts
 		PureHeart pureHeart = Heart<PureHeart>("Heart", "Heart", 1, laser, 1);
@@ -176,7 +185,7 @@ static class Prefabs
 		LauncherTorpedo torpedoes = Gun<LauncherTorpedo>("LauncherTorpedo", "Torpedo", torpedo, 3, 2);
 		LauncherTorpedoMulti torpedoes3 = Gun<LauncherTorpedoMulti>("LauncherTorpedoMulti", "Torpedo Spread", torpedo, 5, 2.5f, 3);
 		LauncherBeam beamer = NewUnit<LauncherBeam>("LauncherBeam", "Beam", 1, 1, 5, true);
-		Transform beamMuzzle = Child("Muzzle0", beamer.transform, 0, 0.5f, 0);
+		Child("Muzzle0", beamer.transform, 0, 0.5f, 0);
 		Beam beam = SceneKit.Prefab("Beam").AddComponent<Beam>();
 		BoxCollider2D beamCollider = beam.gameObject.AddComponent<BoxCollider2D>();
 		beamCollider.isTrigger = true;
@@ -321,8 +330,8 @@ static class Prefabs
 		{
 			DifficultyRamp ramp = global.difficultyRamps[s] = SceneKit.Prefab("Ramp" + s).AddComponent<DifficultyRamp>();
 			ramp.end = 6 + 3 * s;
-			ramp.aiQuotaMin = 1 + s;
-			ramp.aiQuotaMax = 3 + 2 * s;
+			ramp.aiQuotaMin = 2 + s;
+			ramp.aiQuotaMax = 4 + 2 * s;
 			ramp.aiNemesisChance = 0.3f;
 		}
 
@@ -386,11 +395,11 @@ static class Prefabs
 		return new AnimationClip { name = name, length = length };
 	}
 
-	static void Body(GameObject go)
+	static void Body(GameObject go, float drag = 0.5f)
 	{
 		Rigidbody2D body = go.AddComponent<Rigidbody2D>();
-		body.drag = 0.5f;
-		body.angularDrag = 1;
+		body.drag = drag;
+		body.angularDrag = drag * 2;
 	}
 
 	static void Trigger(GameObject go)
@@ -426,7 +435,7 @@ static class Prefabs
 	{
 		GameObject go = SceneKit.Prefab(name);
 		go.AddComponent<SpriteRenderer>().sprite = blank;
-		Body(go);
+		Body(go, 0);
 		CircleCollider2D c = go.AddComponent<CircleCollider2D>();
 		c.isTrigger = true;
 		c.radius = 0.2f;
@@ -486,7 +495,7 @@ static class Prefabs
 	{
 		T h = NewUnit<T>(name, externalName, size, size, 10, true);
 		h.projectilePrefab = shot;
-		h.thrusterEffectPrefab = jet;
+		h.thrusterEffectPrefab = heartJet;
 		h.stunEffectPrefab = stun;
 		h.cooldownTime = 0.4f;
 		for (int i = 0; i < muzzles; i++)

@@ -1,0 +1,336 @@
+// The jobs of the game scene (issue 5), played through the "default" and "Background" scenes example/ builds
+// and its typed commands.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class GameTests
+{
+	readonly ITestOutputHelper log;
+	public GameTests(ITestOutputHelper log) { this.log = log; }
+
+	// The game scene on a fresh save with the tutorial done: kit select, Scout preselected.
+	static Play KitSelect()
+	{
+		Play play = new Play(null);
+		PlayerPrefs.SetInt("Tutorial", 1);
+		EngineHost.LoadScene("default");
+		play.Do("wait 0.5");
+		return play;
+	}
+
+	// Jumps with the chosen kit and waits out the warp and the stage intro.
+	static Global Stage1(Play play)
+	{
+		play.Do("click Jump now", "wait 18");
+		Assert.Equal(Global.State.Gameplay, Global.Instance.GetState());
+		return Global.Instance;
+	}
+
+	// Plays on until done() holds (at most the given seconds of game time).
+	static void Until(Play play, Func<bool> done, float seconds = 40)
+	{
+		for (float t = 0; t < seconds && !done(); t += 0.25f)
+			play.Do("wait 0.25");
+		Assert.True(done());
+	}
+
+	static AIShip Enemy(Play play)
+	{
+		Until(play, () => UnityEngine.Object.FindObjectOfType<AIShip>());
+		return UnityEngine.Object.FindObjectOfType<AIShip>();
+	}
+
+	static Unit Gun { get { return Global.Instance.playerShip.heart; } }
+
+	static void Kill(Cluster ship, Unit culprit)
+	{
+		ship.GetComponentInChildren<Heart>().TakeDamage(1000, culprit);
+	}
+
+	[Fact]
+	public void ContinueAfterTheTutorialOpensKitSelect()
+	{
+		using var play = new Play();
+		PlayerPrefs.SetInt("Tutorial", 1);
+		play.Do("wait 10", "click Continue", "wait 1");
+		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(Global.State.KitChoice, Global.Instance.GetState());
+		string shown = play.Do("show");
+		Assert.Contains("Button: Scout", shown);
+		Assert.Contains("Button: Jump now", shown);
+		Assert.Contains("[x] Normal", shown);
+	}
+
+	[Fact]
+	public void KitAndDifficultyChosenThenTheJumpStartsStage1()
+	{
+		using var play = KitSelect();
+		Global g = Global.Instance;
+		play.Do("click Scout", "click Hard", "wait 0.5");
+		Assert.Same(g.difficulties[1], g.currentDifficulty);
+		Assert.Equal(1, PlayerPrefs.GetInt("Difficulty"));
+		play.Do("click Jump now", "wait 8");
+		Assert.Equal(Global.State.Gameplay, g.GetState());
+		Assert.Equal(0, g.Stage);
+		Assert.Contains("StageName: Stage 1", play.Do("show"));
+		Assert.False(g.refs.unlockManagerPrefab.starterKits[0].newFlag);
+	}
+
+	[Fact]
+	public void TheShipFliesAndTheCameraZooms()
+	{
+		using var play = KitSelect();
+		PlayerShip ship = Global.Instance.playerShip;
+		Rigidbody2D body = ship.rigidbody2D;
+		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster());
+		Vector3 before = debris.transform.position;
+		foreach (string key in new[] { "W", "S", "A", "D", "Q", "E" })
+		{
+			body.velocity = Vector2.zero;
+			body.angularVelocity = 0;
+			ship.transform.rotation = Quaternion.identity;
+			play.Do("key " + key + " 0.5");
+			Vector2 v = body.velocity;
+			float turn = body.angularVelocity;
+			Assert.True(key == "W" ? v.y > 0.5f : key == "S" ? v.y < -0.5f : key == "A" ? turn > 10 : key == "D" ? turn < -10
+				: key == "Q" ? v.x < -0.5f : v.x > 0.5f, key + ": " + v + " " + turn);
+		}
+		// The floating origin keeps the ship at the origin and moves the world instead.
+		Assert.Equal(Vector3.zero, ship.transform.position);
+		Assert.NotEqual(before, debris.transform.position);
+
+		float z = Camera.main.transform.position.z;
+		play.Do("key X 0.5");
+		Assert.True(Camera.main.transform.position.z < z - 1);
+		z = Camera.main.transform.position.z;
+		play.Do("key Z 0.2");
+		Assert.True(Camera.main.transform.position.z > z);
+		z = Camera.main.transform.position.z;
+		play.Do("scroll -1");
+		Assert.Equal(z - 2, Camera.main.transform.position.z, 3);
+	}
+
+	[Fact]
+	public void SpaceFires()
+	{
+		using var play = KitSelect();
+		// One kit module straight ahead as the target, the others out of the line of fire.
+		Cluster[] debris = UnityEngine.Object.FindObjectsOfType<Cluster>().Where(c => c.IsDebrisCluster()).ToArray();
+		foreach (Cluster c in debris)
+			c.transform.position = new Vector3(20, c.transform.position.y, 0);
+		debris[0].transform.position = new Vector3(0, 6, 0);
+		Unit target = debris[0].GetRootUnit();
+		play.Do("down Space", "wait 0.1");
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Projectile>(), p => p.transform.position.y > 0.5f);
+		play.Do("wait 0.5", "up Space");
+		Assert.True(target == null || target.Health < 1);
+	}
+
+	[Fact]
+	public void EnemiesSpawnAttackTakeDamageAndDieLeavingCash()
+	{
+		using var play = KitSelect();
+		Global g = Stage1(play);
+		AIShip enemy = Enemy(play);
+		enemy.heart.TakeDamage(0.1f, Gun);
+		Assert.True(enemy.heart.Health < 1);
+		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
+		Until(play, () => Fired(enemy), 10);
+
+		int cash = UnityEngine.Object.FindObjectsOfType<PickupCash>().Length;
+		Kill(enemy, Gun);
+		play.Do("wait 0.1");
+		Assert.True(enemy == null);
+		Assert.Equal(cash + 1, UnityEngine.Object.FindObjectsOfType<PickupCash>().Length);
+		// A kill at the stage's level does not end the stage.
+		Assert.Equal(0, g.pendingStage);
+	}
+
+	static bool Fired(AIShip enemy)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Projectile>().Any(p => p.Origin && p.Origin.Cluster == enemy);
+	}
+
+	[Fact]
+	public void KitDebrisIsDraggedOntoTheShip()
+	{
+		using var play = KitSelect();
+		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster() && c.GetRootUnit().serializedName == "Girder1x1");
+		Unit girder = debris.GetRootUnit();
+		debris.transform.position = new Vector3(3, 3, 0);
+		log.WriteLine(play.Do("mouse 3 3", "drag 0 1.1", "show"));
+		Assert.Same(Global.Instance.playerShip, girder.Cluster);
+		Assert.Equal(2, Global.Instance.playerShip.GetUnitCount());
+	}
+
+	[Fact]
+	public void StageObjectsSpawnAndChestsDropModules()
+	{
+		using var play = KitSelect();
+		Stage1(play);
+		string shown = play.Do("show");
+		foreach (string name in new[] { "Chest", "HealthPickup", "CloudGenerator", "CashPickup" })
+			Assert.Contains("StageObject " + name + "(Clone)", shown);
+		Chest chest = UnityEngine.Object.FindObjectOfType<Chest>();
+		Vector3 at = chest.transform.position;
+		chest.TakeDamage(1, Gun);
+		play.Do("wait 0.1");
+		Assert.True(chest == null);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Unit>(), u => u.Cluster.IsDebrisCluster() && Vector2.Distance(u.transform.position, at) < 3);
+	}
+
+	[Fact]
+	public void KillingAHigherLevelEnemyWarpsToTheNextStage()
+	{
+		using var play = KitSelect();
+		Global g = Stage1(play);
+		AIShip enemy = Enemy(play);
+		enemy.Level = 1;
+		Kill(enemy, Gun);
+		Assert.Equal(1, g.pendingStage);
+		Until(play, () => SceneReferences.Instance.header.gameObject.activeSelf, 5);
+		Assert.Equal("Stage Complete!", SceneReferences.Instance.header.title.text);
+		Until(play, () => SceneReferences.Instance.stageEnd.activeSelf, 5);
+		play.Do("click Jump now");
+		Until(play, () => SceneReferences.Instance.stageBegin.activeSelf, 15);
+		Assert.Equal(1, g.Stage);
+		Assert.Equal(1, g.playerShip.Level);
+		Assert.Contains("StageName: Stage 2", play.Do("show"));
+	}
+
+	[Fact]
+	public void EscapePausesAndEachPauseButtonWorks()
+	{
+		using var play = KitSelect();
+		Global g = Stage1(play);
+		GameObject pause = SceneReferences.Instance.pause, options = SceneReferences.Instance.options;
+		play.Do("key Escape");
+		Assert.Equal(Global.State.Paused, g.GetState());
+		Assert.True(pause.activeSelf);
+		Assert.Equal(0, Time.timeScale);
+		play.Do("click Resume");
+		Assert.Equal(Global.State.Gameplay, g.GetState());
+		Assert.False(pause.activeSelf);
+		Assert.Equal(1, Time.timeScale);
+
+		// Escape inside options goes back to the pause panel; Escape there unpauses.
+		play.Do("key Escape", "click Options");
+		Assert.True(options.activeSelf);
+		play.Do("key Escape");
+		Assert.False(options.activeSelf);
+		Assert.True(pause.activeSelf);
+		play.Do("key Escape");
+		Assert.Equal(Global.State.Gameplay, g.GetState());
+
+		play.Do("key Escape", "click Restart", "wait 0.5");
+		Assert.NotSame(g, Global.Instance);
+		Assert.Equal(Global.State.KitChoice, Global.Instance.GetState());
+		Stage1(play);
+		play.Do("key Escape", "click Main Menu", "wait 0.5");
+		Assert.Equal(0, Application.loadedLevel);
+		play.Do("click Continue", "wait 0.5");
+		Stage1(play);
+		play.Do("key Escape", "click Sandbox", "wait 0.5");
+		Assert.True(Global.Instance.SandboxMode);
+		Assert.True(SceneReferences.Instance.shipHistory.activeSelf);
+		play.Do("click Select", "key Escape", "click Quit");
+		Assert.True(EngineHost.QuitRequested);
+	}
+
+	[Fact]
+	public void LosingTheShipShowsGameOverWithTheNemesis()
+	{
+		using var play = KitSelect();
+		Global g = Stage1(play);
+		AIShip enemy = Enemy(play);
+		Kill(g.playerShip, enemy.heart);
+		play.Do("wait 7");
+		Assert.True(SceneReferences.Instance.gameOver.activeSelf);
+		Assert.Equal(0, PersistentState.Instance.progress.nemesisStage);
+		Assert.Equal(enemy.Level, PersistentState.Instance.progress.nemesisLevel);
+		Assert.Equal(enemy.designation, PersistentState.Instance.progress.nemesisName);
+		Assert.Contains("NemesisName: " + enemy.GetChatterName(), play.Do("show"));
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(play.saveDir, "ships.dat")));
+	}
+
+	[Fact]
+	public void TheTutorialRunsItsStepsToKitSelect()
+	{
+		using var play = new Play("default");
+		play.Do("wait 0.1");
+		Global g = Global.Instance;
+		Assert.Equal(Global.State.Tutorial, g.GetState());
+		Func<string, Func<bool>> step = name => () => FindStep() == name && SceneReferences.Instance.tutorialAdvice.gameObject.activeSelf;
+		Until(play, step("TutorialStepMove"));
+		play.Do("down E");
+		Until(play, () => FindStep() != "TutorialStepMove", 10);
+		play.Do("up E");
+		g.playerShip.rigidbody2D.velocity = Vector2.zero;
+		Until(play, step("TutorialStepZoomOut"));
+		play.Do("key X 3");
+		Until(play, step("TutorialStepShoot"));
+		play.Do("key Space");
+		Until(play, step("TutorialStepBuild"));
+		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster());
+		Vector3 at = debris.GetRootUnit().transform.position;
+		log.WriteLine(play.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", at.x, at.y), "drag 0 1.2", "show"));
+		Until(play, step("TutorialStepDestroy"));
+		foreach (TutorialTarget t in UnityEngine.Object.FindObjectsOfType<TutorialTarget>().Take(3))
+			t.TakeDamage(1, Gun);
+		Until(play, () => g.GetState() == Global.State.KitChoice, 20);
+		Assert.True(SceneReferences.Instance.kitSelect.activeSelf);
+		Assert.True(PersistentState.Instance.progress.tutorial);
+	}
+
+	static string FindStep()
+	{
+		TutorialStep s = UnityEngine.Object.FindObjectOfType<TutorialStep>();
+		return s ? s.GetType().Name : null;
+	}
+
+	[Fact]
+	public void SandboxOpensShipHistoryAndTheSandboxMenu()
+	{
+		using var play = KitSelect();
+		// The game has recorded this ship in the history; the menu's Sandbox shows it.
+		EngineHost.LoadScene("MainMenu");
+		play.Do("wait 10", "click Sandbox", "wait 0.5");
+		Global g = Global.Instance;
+		Assert.True(g.SandboxMode);
+		Assert.Equal(Global.State.ShipHistory, g.GetState());
+		log.WriteLine(play.Do("show"));
+		Assert.Contains("Position: 1", play.Do("show"));
+		Assert.Equal("", play.Do("click Select", "wait 0.5"));
+		Assert.Equal(Global.State.Gameplay, g.GetState());
+		play.Do("key Tab");
+		Assert.True(SceneReferences.Instance.sandboxMenu.activeSelf);
+		Assert.Contains("[x] Invincible: none", play.Do("show"));
+		play.Do("key Tab");
+		Assert.False(SceneReferences.Instance.sandboxMenu.activeSelf);
+	}
+
+	[Fact]
+	public void CheatMenuOpensWithBackspaceWhenAllowed()
+	{
+		Environment.SetEnvironmentVariable("GAME_CHEATS", null);
+		using var play = KitSelect();
+		play.Do("key Backspace");
+		Assert.DoesNotContain("+$50", InputDevice.guiButtonsShown);
+		Environment.SetEnvironmentVariable("GAME_CHEATS", "1");
+		try
+		{
+			EngineHost.LoadScene("default");
+			play.Do("wait 0.5", "key Backspace");
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_CHEATS", null);
+		}
+		Assert.Contains("+$50", InputDevice.guiButtonsShown);
+		play.Do("click +$50");
+		Assert.Equal(50, PersistentState.Instance.MetagameCurrency);
+	}
+}
