@@ -174,7 +174,7 @@ static class GameScene
 		r.shipHistory = ShipHistory(c, g);
 		r.gameplay = Gameplay(c, g, r);
 		r.pause = Group("Pause", c);
-		r.options = OptionsPanel(c, r.pause);
+		r.options = MainMenuScene.OptionsPanel(c, r.pause);
 		AddButton(r.pause, "Resume", () => g.Pause(false));
 		AddButton(r.pause, "Options", () => {
 			r.pause.SetActive(false);
@@ -346,55 +346,6 @@ static class GameScene
 		AddButton(go, "Done upgrading", () => g.Pause(false));
 		r.upgradeCost = SceneKit.Label("UpgradeCost", go.transform);
 		return go;
-	}
-
-	// Options for the pause menu: the main menu's panel (MainMenuScene keeps its builder private), with Back to pause.
-	static GameObject OptionsPanel(Transform canvas, GameObject pause)
-	{
-		GameObject panel = Group("OptionsPanel", canvas);
-		Transform p = panel.transform;
-		Options o = panel.AddComponent<Options>();
-		o.musicVolume = SceneKit.Slider("Music", p, v => o.SetMusicVolume());
-		o.sfxVolume = SceneKit.Slider("Effects", p, v => o.SetSfxVolume());
-		o.fullscreenToggle = SceneKit.Toggle("Full screen", p, o.ToggleFullscren);
-		o.vsyncToggle = SceneKit.Toggle("VSync", p, o.ToggleVsync);
-		o.resolutionOptions = SceneKit.Ui("Resolutions", p).AddComponent<ToggleGroup>();
-		GameObject res = SceneKit.Prefab("ResolutionOption");
-		res.AddComponent<RectTransform>();
-		Toggle resToggle = res.AddComponent<Toggle>();
-		UiResolutionOption option = res.AddComponent<UiResolutionOption>();
-		option.label = SceneKit.Label("Toggle", res.transform);
-		SceneKit.Call(resToggle, option, "Select");
-		o.resolutionOptionPrefab = option;
-
-		GameObject controls = SceneKit.Ui("Controls", p);
-		UiControlMap map = controls.AddComponent<UiControlMap>();
-		map.options = o;
-		map.functions = SceneKit.Ui("Functions", controls.transform);
-		map.mappings = SceneKit.Ui("Mappings", controls.transform);
-		map.altMappings = SceneKit.Ui("AltMappings", controls.transform);
-		map.directions = SceneKit.Label("Directions", controls.transform);
-		GameObject function = SceneKit.Prefab("Function");
-		function.AddComponent<RectTransform>();
-		map.functionPrefab = function.AddComponent<Text>();
-		GameObject cell = SceneKit.Prefab("Mapping");
-		cell.AddComponent<RectTransform>();
-		Button cellButton = cell.AddComponent<Button>();
-		UiControlMapping mapping = cell.AddComponent<UiControlMapping>();
-		mapping.control = SceneKit.Label("Key", cell.transform);
-		SceneKit.Call(cellButton, mapping, "RequestEdit");
-		map.mappingPrefab = mapping;
-
-		AddButton(panel, "Reset to defaults", () => {
-			o.ResetToDefaults();
-			map.ResetToDefaults();
-		});
-		AddButton(panel, "Delete saved game", o.DeleteSavedGame);
-		AddButton(panel, "Back", () => {
-			panel.SetActive(false);
-			pause.SetActive(true);
-		});
-		return panel;
 	}
 
 	static GameObject StageBegin(Transform canvas)

@@ -67,7 +67,8 @@ static class MainMenuScene
 		});
 	}
 
-	static GameObject OptionsPanel(Transform canvas, GameObject menu)
+	// Also the pause menu's options, where Back returns to the pause panel.
+	internal static GameObject OptionsPanel(Transform canvas, GameObject menu)
 	{
 		GameObject panel = SceneKit.Ui("OptionsPanel", canvas, false);
 		Transform p = panel.transform;

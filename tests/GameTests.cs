@@ -1,16 +1,13 @@
 // The jobs of the game scene (issue 5), played through the "default" and "Background" scenes example/ builds
 // and its typed commands.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class GameTests
 {
-	readonly ITestOutputHelper log;
-	public GameTests(ITestOutputHelper log) { this.log = log; }
-
 	// The game scene on a fresh save with the tutorial done: kit select, Scout preselected.
 	static Play KitSelect()
 	{
@@ -69,6 +66,10 @@ public class GameTests
 	{
 		using var play = KitSelect();
 		Global g = Global.Instance;
+		// A locked kit shows what unlocks it and cannot jump.
+		play.Do("click Brawler", "wait 0.1");
+		Assert.Contains("Button: Reach Stage 2 with Scout to unlock", play.Do("show"));
+		Assert.StartsWith("? Jump is not interactable", play.Do("click Jump"));
 		play.Do("click Scout", "click Hard", "wait 0.5");
 		Assert.Same(g.difficulties[1], g.currentDifficulty);
 		Assert.Equal(1, PlayerPrefs.GetInt("Difficulty"));
@@ -85,22 +86,25 @@ public class GameTests
 		using var play = KitSelect();
 		PlayerShip ship = Global.Instance.playerShip;
 		Rigidbody2D body = ship.rigidbody2D;
-		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster());
-		Vector3 before = debris.transform.position;
+		Transform world = UnityEngine.Object.FindObjectOfType<TutorialTarget>().transform;
 		foreach (string key in new[] { "W", "S", "A", "D", "Q", "E" })
 		{
 			body.velocity = Vector2.zero;
 			body.angularVelocity = 0;
 			ship.transform.rotation = Quaternion.identity;
+			Vector3 before = world.position;
 			play.Do("key " + key + " 0.5");
 			Vector2 v = body.velocity;
 			float turn = body.angularVelocity;
 			Assert.True(key == "W" ? v.y > 0.5f : key == "S" ? v.y < -0.5f : key == "A" ? turn > 10 : key == "D" ? turn < -10
 				: key == "Q" ? v.x < -0.5f : v.x > 0.5f, key + ": " + v + " " + turn);
+			// The floating origin keeps the ship at the origin and moves the world instead.
+			if (key == "W")
+			{
+				Assert.Equal(Vector3.zero, ship.transform.position);
+				Assert.True(world.position.y < before.y - 0.1f);
+			}
 		}
-		// The floating origin keeps the ship at the origin and moves the world instead.
-		Assert.Equal(Vector3.zero, ship.transform.position);
-		Assert.NotEqual(before, debris.transform.position);
 
 		float z = Camera.main.transform.position.z;
 		play.Do("key X 0.5");
@@ -134,7 +138,10 @@ public class GameTests
 	{
 		using var play = KitSelect();
 		Global g = Stage1(play);
-		AIShip enemy = Enemy(play);
+		AIShip enemy;
+		// A random build may carry no weapon: such a ship is shot down and the next one taken.
+		while ((enemy = Enemy(play)).GetWeaponCount() == 0)
+			Kill(enemy, Gun);
 		enemy.heart.TakeDamage(0.1f, Gun);
 		Assert.True(enemy.heart.Health < 1);
 		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
@@ -149,21 +156,34 @@ public class GameTests
 		Assert.Equal(0, g.pendingStage);
 	}
 
+	// A shot of the enemy's in flight, or its beam on.
 	static bool Fired(AIShip enemy)
 	{
-		return UnityEngine.Object.FindObjectsOfType<Projectile>().Any(p => p.Origin && p.Origin.Cluster == enemy);
+		return enemy.GetComponentInChildren<Beam>() || UnityEngine.Object.FindObjectsOfType<Projectile>().Any(p => p.Origin && p.Origin.Cluster == enemy);
 	}
 
 	[Fact]
 	public void KitDebrisIsDraggedOntoTheShip()
 	{
 		using var play = KitSelect();
-		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster() && c.GetRootUnit().serializedName == "Girder1x1");
-		Unit girder = debris.GetRootUnit();
-		debris.transform.position = new Vector3(3, 3, 0);
-		log.WriteLine(play.Do("mouse 3 3", "drag 0 1.1", "show"));
+		Unit girder = Drag(play, "Girder1x1");
 		Assert.Same(Global.Instance.playerShip, girder.Cluster);
 		Assert.Equal(2, Global.Instance.playerShip.GetUnitCount());
+	}
+
+	// Drags a loose module of that kind (set down near the still ship, the other loose modules out of the way) to the
+	// heart's top side.
+	static Unit Drag(Play play, string kind)
+	{
+		Unit unit = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => u.Cluster.IsDebrisCluster() && u.serializedName == kind);
+		foreach (Cluster c in UnityEngine.Object.FindObjectsOfType<Cluster>().Where(c => c.IsDebrisCluster()))
+			c.transform.position += new Vector3(20, 0, 0);
+		Rigidbody2D body = Global.Instance.playerShip.rigidbody2D;
+		body.velocity = Vector2.zero;
+		body.angularVelocity = 0;
+		unit.Cluster.transform.position += new Vector3(3, 3, 0) - unit.transform.position;
+		play.Do("mouse 3 3", "drag 0 1.1");
+		return unit;
 	}
 
 	[Fact]
@@ -198,7 +218,9 @@ public class GameTests
 		Until(play, () => SceneReferences.Instance.stageBegin.activeSelf, 15);
 		Assert.Equal(1, g.Stage);
 		Assert.Equal(1, g.playerShip.Level);
-		Assert.Contains("StageName: Stage 2", play.Do("show"));
+		// Reaching stage 2 with Scout unlocks Brawler.
+		Assert.True(UnlockManager.Instance.starterKits[1].unlocked);
+		Assert.Contains("StageName: Stage 2", play.Do("wait 0.5", "show"));
 	}
 
 	[Fact]
@@ -253,7 +275,7 @@ public class GameTests
 		Assert.Equal(enemy.Level, PersistentState.Instance.progress.nemesisLevel);
 		Assert.Equal(enemy.designation, PersistentState.Instance.progress.nemesisName);
 		Assert.Contains("NemesisName: " + enemy.GetChatterName(), play.Do("show"));
-		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(play.saveDir, "ships.dat")));
+		Assert.True(File.Exists(Path.Combine(play.saveDir, "ships.dat")));
 	}
 
 	[Fact]
@@ -268,15 +290,12 @@ public class GameTests
 		play.Do("down E");
 		Until(play, () => FindStep() != "TutorialStepMove", 10);
 		play.Do("up E");
-		g.playerShip.rigidbody2D.velocity = Vector2.zero;
 		Until(play, step("TutorialStepZoomOut"));
 		play.Do("key X 3");
 		Until(play, step("TutorialStepShoot"));
 		play.Do("key Space");
 		Until(play, step("TutorialStepBuild"));
-		Cluster debris = UnityEngine.Object.FindObjectsOfType<Cluster>().First(c => c.IsDebrisCluster());
-		Vector3 at = debris.GetRootUnit().transform.position;
-		log.WriteLine(play.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", at.x, at.y), "drag 0 1.2", "show"));
+		Drag(play, "Girder1x1");
 		Until(play, step("TutorialStepDestroy"));
 		foreach (TutorialTarget t in UnityEngine.Object.FindObjectsOfType<TutorialTarget>().Take(3))
 			t.TakeDamage(1, Gun);
@@ -301,8 +320,7 @@ public class GameTests
 		Global g = Global.Instance;
 		Assert.True(g.SandboxMode);
 		Assert.Equal(Global.State.ShipHistory, g.GetState());
-		log.WriteLine(play.Do("show"));
-		Assert.Contains("Position: 1", play.Do("show"));
+		Assert.Contains("Position: Ship 1 of 1", play.Do("show"));
 		Assert.Equal("", play.Do("click Select", "wait 0.5"));
 		Assert.Equal(Global.State.Gameplay, g.GetState());
 		play.Do("key Tab");

@@ -43,7 +43,9 @@ public class SlipTests
 		Assert.Equal("Destroy a <color=#FF0000FF>Level 2+</color> enemy", SceneReferences.Instance.objective.text);
 	}
 
-	// In play (the kit's units unlocked for enemies to use). Stunned twice, a turret comes back from the second stun still holding (Stay); a hit then sets it attacking.
+	// A turret built in play (the kit's units are unlocked for enemies by then). Stunned twice, it comes back
+	// from the second stun holding still (the stale Unstun, jobs.md S8): the one way out of its attack. A hit
+	// from the player then starts the attack again.
 	[Fact]
 	public void DamagedTurretWithWeaponsBeginsItsAttack()
 	{

@@ -71,9 +71,11 @@ public class UnitTests
 		Unit girder = Object.FindObjectsOfType<Girder>().First(u => u.length == 1 && u.Cluster.IsDebrisCluster());
 		float mass = Ship.rigidbody2D.mass;
 		Vector3 p = girder.transform.position;
-		play.Do("mouse " + Num(p.x) + " " + Num(p.y), "drag 0 1.4");
+		// to the heart's side that faces it, so the path is clear
+		IntVector2 cell = Mathf.Abs(p.x) > Mathf.Abs(p.y) ? new IntVector2(p.x > 0 ? 1 : -1, 0) : new IntVector2(0, p.y > 0 ? 1 : -1);
+		play.Do("mouse " + Num(p.x) + " " + Num(p.y), "drag " + Num(cell.x * 1.4f) + " " + Num(cell.y * 1.4f));
 		Assert.Same(Ship, girder.Cluster);
-		Assert.Same(girder, Ship.ReadGrid(new IntVector2(0, 1)));
+		Assert.Same(girder, Ship.ReadGrid(cell));
 		Assert.Equal(mass + girder.mass, Ship.rigidbody2D.mass, 3);
 	}
 
@@ -86,6 +88,7 @@ public class UnitTests
 		Unit arm = Add("Girder1x3", column, 0, 2, IntVector2.right);
 		Unit gun = Add("Launcher", arm, 3, 2, IntVector2.up);
 		Add("Thruster", Ship.heart, 0, 0, IntVector2.down);
+		float turn = (gun.transform.eulerAngles.z - arm.transform.eulerAngles.z + 360) % 360;
 		Assert.False(column.TakeDamage(0.01f));
 		Assert.True(column.TakeDamage(1000));
 		play.Do("wait 0.5");
@@ -95,6 +98,7 @@ public class UnitTests
 		Assert.True(debris.IsDebrisCluster());
 		Assert.Same(debris, arm.Cluster);
 		Assert.Equal(4, debris.GetUnitCount());
+		Assert.Equal(turn, (gun.transform.eulerAngles.z - arm.transform.eulerAngles.z + 360) % 360, 1);
 	}
 
 	[Fact]
