@@ -34,10 +34,12 @@ public class GameTests
 		Assert.True(done());
 	}
 
+	// Waits for an enemy that has built itself.
 	static AIShip Enemy(Play play)
 	{
-		Until(play, () => UnityEngine.Object.FindObjectOfType<AIShip>());
-		return UnityEngine.Object.FindObjectOfType<AIShip>();
+		Func<AIShip> built = () => UnityEngine.Object.FindObjectsOfType<AIShip>().FirstOrDefault(s => s.heart);
+		Until(play, () => built());
+		return built();
 	}
 
 	static Unit Gun { get { return Global.Instance.playerShip.heart; } }
@@ -141,7 +143,10 @@ public class GameTests
 		AIShip enemy;
 		// A random build may carry no weapon: such a ship is shot down and the next one taken.
 		while ((enemy = Enemy(play)).GetWeaponCount() == 0)
+		{
 			Kill(enemy, Gun);
+			play.Do("wait 0.1");
+		}
 		enemy.heart.TakeDamage(0.1f, Gun);
 		Assert.True(enemy.heart.Health < 1);
 		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
