@@ -71,8 +71,8 @@ static class GameScene
 		};
 
 		Transform intros = SceneKit.Go("Intros", g.transform).transform;
-		DialogueParticipant captain = Participant("Captain", intros, true);
-		DialogueParticipant pilot = Participant("Pilot", intros, false);
+		DialogueParticipant captain = SceneKit.Participant("Captain", intros, true);
+		DialogueParticipant pilot = SceneKit.Participant("Pilot", intros, false);
 		g.stageIntros = new Dialogue[g.levelCount];
 		g.subsequentStageIntros = new DialogueList[g.levelCount];
 		for (int s = 0; s < g.levelCount; s++)
@@ -103,15 +103,6 @@ static class GameScene
 			dyingChatterFile = Lines(name + "Dying", dying),
 			gameOverChatterFile = Lines(name + "GameOver", gameOver),
 		};
-	}
-
-	static DialogueParticipant Participant(string name, Transform parent, bool left)
-	{
-		DialogueParticipant d = SceneKit.Go(name, parent).AddComponent<DialogueParticipant>();
-		d.name = name;
-		d.portrait = SceneKit.BlankSprite(name + "Portrait");
-		d.left = left;
-		return d;
 	}
 
 	// Pairs of (participant, line).

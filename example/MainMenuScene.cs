@@ -129,15 +129,6 @@ static class MainMenuScene
 		return panel;
 	}
 
-	static DialogueParticipant Participant(string name, Transform parent, bool left)
-	{
-		DialogueParticipant d = SceneKit.Go(name, parent).AddComponent<DialogueParticipant>();
-		d.name = name;
-		d.portrait = SceneKit.BlankSprite(name + " portrait");
-		d.left = left;
-		return d;
-	}
-
 	static DialogueLine Line(DialogueParticipant who, string text, bool shake = false)
 	{
 		return new DialogueLine { participant = who, line = text, shake = shake };
@@ -146,8 +137,8 @@ static class MainMenuScene
 	static Dialogue Intro(Transform parent)
 	{
 		Dialogue intro = SceneKit.Go("Intro", parent).AddComponent<Dialogue>();
-		DialogueParticipant captain = Participant("Captain", intro.transform, true);
-		DialogueParticipant mechanic = Participant("Mechanic", intro.transform, false);
+		DialogueParticipant captain = SceneKit.Participant("Captain", intro.transform, true);
+		DialogueParticipant mechanic = SceneKit.Participant("Mechanic", intro.transform, false);
 		intro.lines = new[] {
 			Line(captain, "Our ship is in pieces. What is left?"),
 			Line(mechanic, "A heart module and a lot of scrap!", true),

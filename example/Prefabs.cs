@@ -336,8 +336,8 @@ static class Prefabs
 		}
 
 		// Dialogue, tutorial and finale
-		DialogueParticipant captain = Participant("Captain", true);
-		DialogueParticipant kevin = Participant("Kevin", false);
+		DialogueParticipant captain = SceneKit.Participant("Captain", SceneKit.PrefabContainer(), true);
+		DialogueParticipant kevin = SceneKit.Participant("Kevin", SceneKit.PrefabContainer(), false);
 		Tutorial tutorial = SceneKit.Prefab("Tutorial").AddComponent<Tutorial>();
 		tutorial.endAdvice = "Now pick a starter kit and jump.";
 		tutorial.steps = new TutorialStep[] {
@@ -683,15 +683,6 @@ static class Prefabs
 		d.enemyFireChance = fireChance;
 		d.randomScenarios = sets;
 		return d;
-	}
-
-	static DialogueParticipant Participant(string name, bool left)
-	{
-		DialogueParticipant p = SceneKit.Prefab(name).AddComponent<DialogueParticipant>();
-		p.name = name;
-		p.portrait = SceneKit.BlankSprite(name + "Portrait");
-		p.left = left;
-		return p;
 	}
 
 	// Pairs of (participant, line).

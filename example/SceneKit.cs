@@ -38,6 +38,15 @@ static class SceneKit
 		return new TextAsset(text) { name = name };
 	}
 
+	public static DialogueParticipant Participant(string name, Transform parent, bool left)
+	{
+		DialogueParticipant d = Go(name, parent).AddComponent<DialogueParticipant>();
+		d.name = name;
+		d.portrait = BlankSprite(name + "Portrait");
+		d.left = left;
+		return d;
+	}
+
 	public static Text Label(string name, Transform parent, string text = "")
 	{
 		Text t = Ui(name, parent).AddComponent<Text>();
