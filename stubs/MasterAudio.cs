@@ -129,8 +129,6 @@ public class SoundGroupVariation : MonoBehaviour
 
 public class PlaylistController : MonoBehaviour
 {
-	// Name the statics look the controller up by; the GameObject's name when left empty.
-	public string controllerName;
 	public bool loopPlaylist = true;
 
 	internal static readonly List<PlaylistController> Instances = new List<PlaylistController>();
@@ -161,7 +159,7 @@ public class PlaylistController : MonoBehaviour
 
 	public static PlaylistController InstanceByName(string playlistControllerName, bool errorIfNotFound = true)
 	{
-		PlaylistController c = Instances.Find(p => (string.IsNullOrEmpty(p.controllerName) ? p.name : p.controllerName) == playlistControllerName);
+		PlaylistController c = Instances.Find(p => p.name == playlistControllerName);
 		if (c == null && errorIfNotFound)
 			Debug.LogError("No PlaylistController named '" + playlistControllerName + "'");
 		return c;

@@ -30,8 +30,6 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(state, time); }
 

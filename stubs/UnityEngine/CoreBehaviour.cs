@@ -25,7 +25,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(IEnumerator routine) { Sched.Stop(this, c => c.m_routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Sched.Stop(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Sched.Stop(this, c => c.m_name == methodName); }
 		public void StopAllCoroutines() { Sched.Stop(this, c => true); }
 

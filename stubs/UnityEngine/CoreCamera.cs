@@ -11,7 +11,6 @@ namespace UnityEngine
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public bool orthographic { get { return false; } }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public RenderTexture targetTexture { get; set; }
 		public TransparencySortMode transparencySortMode { get; set; }
@@ -83,8 +82,6 @@ namespace UnityEngine
 				};
 			}
 		}
-
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{

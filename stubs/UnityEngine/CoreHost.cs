@@ -173,7 +173,6 @@ namespace UnityEngine
 	{
 		internal static double s_time;
 
-		public static float time { get { return (float)s_time; } }
 		public static float deltaTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
@@ -182,8 +181,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static bool isEditor { get { return false; } }
-
 		// A licence check: it stays in force.
 		public static bool HasProLicense() { return false; }
 

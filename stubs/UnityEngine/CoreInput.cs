@@ -35,7 +35,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		static HashSet<KeyCode> s_held = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
 		static float s_scroll;
 		internal static readonly List<Event> s_events = new List<Event>();
 
@@ -43,10 +43,9 @@ namespace UnityEngine
 		{
 			s_held = new HashSet<KeyCode>(InputDevice.s_held);
 			s_down.Clear();
-			s_up.Clear();
 			s_events.Clear();
 			foreach (KeyValuePair<KeyCode, bool> ch in InputDevice.s_changes) {
-				(ch.Value ? s_down : s_up).Add(ch.Key);
+				if (ch.Value) s_down.Add(ch.Key);
 				bool mouse = ch.Key >= KeyCode.Mouse0 && ch.Key <= KeyCode.Mouse6;
 				s_events.Add(mouse
 					? new Event { type = ch.Value ? EventType.MouseDown : EventType.MouseUp, button = ch.Key - KeyCode.Mouse0 }
@@ -67,27 +66,21 @@ namespace UnityEngine
 			InputDevice.guiButtonsShown.Clear();
 			s_held.Clear();
 			s_down.Clear();
-			s_up.Clear();
 			s_events.Clear();
 			Event.current = null;
 		}
 
 		public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
-		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool anyKey { get { return s_held.Count > 0; } }
-		public static bool anyKeyDown { get { return s_down.Count > 0; } }
 		public static Vector3 mousePosition { get { return InputDevice.mousePosition; } }
 		public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? s_scroll : 0f; }
 	}
 
 	public enum EventType
 	{
-		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-		Repaint = 7, Layout = 8, Ignore = 11, Used = 12,
+		MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5,
+		Repaint = 7, Used = 12,
 	}
 
 	public sealed class Event

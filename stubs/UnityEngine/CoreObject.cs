@@ -76,8 +76,6 @@ namespace UnityEngine
 
 		public string tag { get; set; } = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			m_name = name;
@@ -194,11 +192,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public Rigidbody2D rigidbody2D { get { return GetComponent<Rigidbody2D>(); } }
-		public Collider2D collider2D { get { return GetComponent<Collider2D>(); } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject go in EngineHost.s_objects)
@@ -225,7 +218,7 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return m_go; } }
 		public Transform transform { get { return m_go?.m_transform; } }
-		public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
+		public string tag { get { return m_go.tag; } }
 
 		public T GetComponent<T>() { return m_go.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_go.GetComponent(type); }
@@ -397,8 +390,7 @@ namespace UnityEngine
 
 	public sealed class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	public static class Debug

@@ -27,8 +27,6 @@ namespace UnityEngine
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		}
 
-		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
-
 		// Rotation whose local +z points along forward and local +y as close to up as possible.
 		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
 		{
@@ -40,8 +38,6 @@ namespace UnityEngine
 			Vector3 u = Vector3.Cross(f, r);
 			return FromAxes(r, u, f);
 		}
-
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
 		static Quaternion FromAxes(Vector3 X, Vector3 Y, Vector3 Z)
 		{
@@ -132,8 +128,6 @@ namespace UnityEngine
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
-		public static float Round(float f) { return (float)Math.Round(f); }
-		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
@@ -152,11 +146,6 @@ namespace UnityEngine
 			if (d > 180f) d -= 360f;
 			return a + d * Clamp01(t);
 		}
-
-		public static float MoveTowards(float current, float target, float maxDelta)
-		{
-			return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-		}
 	}
 
 	[Serializable]
@@ -168,7 +157,6 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
 		public static Color yellow { get { return new Color(1f, 0.92f, 0.016f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
@@ -190,7 +178,6 @@ namespace UnityEngine
 
 		static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 		public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
-		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 
 		public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
 	}
@@ -244,7 +231,7 @@ namespace UnityEngine
 
 		public Vector3 center { get; set; }
 		public Vector3 extents { get; set; }
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+		public Vector3 size { get { return extents * 2f; } }
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 
@@ -253,27 +240,18 @@ namespace UnityEngine
 			extents = (max - min) * 0.5f;
 			center = min + extents;
 		}
-
-		public bool Contains(Vector3 p)
-		{
-			Vector3 lo = min, hi = max;
-			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-		}
 	}
 
 	// Own xorshift128 generator; starts from seed 0, so runs repeat unless a caller sets Random.seed.
 	public static class Random
 	{
 		static uint s0, s1, s2, s3;
-		static int lastSeed;
 
 		static Random() { seed = 0; }
 
 		public static int seed
 		{
-			get { return lastSeed; }
 			set {
-				lastSeed = value;
 				s0 = (uint)value;
 				s1 = s0 * 1812433253u + 1u;
 				s2 = s1 * 1812433253u + 1u;

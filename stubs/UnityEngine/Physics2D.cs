@@ -14,14 +14,13 @@ namespace UnityEngine
 		public float angularVelocity { get; set; }         // degrees per second
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
-		public bool isKinematic { get; set; }
 
 		internal Vector2 force;
 		internal float torque;                             // radian units
 
 		public Vector2 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
 
-		internal float InvMass { get { return isKinematic ? 0f : 1f / Mathf.Max(mass, 1e-4f); } }
+		internal float InvMass { get { return 1f / Mathf.Max(mass, 1e-4f); } }
 
 		public void AddForce(Vector2 f) { force += f; }
 
@@ -31,8 +30,6 @@ namespace UnityEngine
 			Vector2 r = position - worldCenterOfMass;
 			torque += r.x * f.y - r.y * f.x;
 		}
-
-		public void AddTorque(float t) { torque += t; }
 
 		public Vector2 GetPointVelocity(Vector2 point)
 		{
@@ -46,12 +43,10 @@ namespace UnityEngine
 
 		internal void Integrate(float dt)
 		{
-			if (!isKinematic) {
-				velocity += force * (dt / Mathf.Max(mass, 1e-4f));
-				angularVelocity += torque / Mathf.Max(inertia, 1e-4f) * dt * Mathf.Rad2Deg;
-				velocity *= 1f / (1f + dt * drag);
-				angularVelocity *= 1f / (1f + dt * angularDrag);
-			}
+			velocity += force * (dt / Mathf.Max(mass, 1e-4f));
+			angularVelocity += torque / Mathf.Max(inertia, 1e-4f) * dt * Mathf.Rad2Deg;
+			velocity *= 1f / (1f + dt * drag);
+			angularVelocity *= 1f / (1f + dt * angularDrag);
 			force = Vector2.zero;
 			torque = 0f;
 			// Move the centre of mass by velocity and turn the body about it.
@@ -69,11 +64,6 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Collider2D otherCollider { get; internal set; }
-		public Rigidbody2D rigidbody { get; internal set; }
-		public GameObject gameObject { get; internal set; }
-		public Transform transform { get; internal set; }
-		public Vector2 relativeVelocity { get; internal set; } // other body's velocity minus this one's
 	}
 
 	// A collider's shape in world space: a circle (c, r) or an oriented box (c, axes u/v, half sizes hu/hv).
@@ -155,14 +145,6 @@ namespace UnityEngine
 
 		public bool OverlapPoint(Vector2 point) { return Live && GetShape().Contains(point); }
 
-		public Bounds bounds
-		{
-			get {
-				Shape2D s = GetShape();
-				return new Bounds(new Vector3(s.c.x, s.c.y, transform.position.z), (Vector3)(s.Extents * 2f));
-			}
-		}
-
 		// internal, not private, so the message lookup finds them on the sealed subclasses too
 		internal void OnEnable() { Physics2D.colliders.Add(this); }
 		internal void OnDisable() { Physics2D.colliders.Remove(this); }
@@ -171,7 +153,7 @@ namespace UnityEngine
 	public sealed class BoxCollider2D : Collider2D
 	{
 		public Vector2 size { get; set; } = new Vector2(1f, 1f);
-		public Vector2 center { get { return offset; } set { offset = value; } }
+		public Vector2 center { get { return offset; } }
 
 		internal override Shape2D GetShape()
 		{
@@ -189,7 +171,6 @@ namespace UnityEngine
 	public sealed class CircleCollider2D : Collider2D
 	{
 		public float radius { get; set; } = 0.5f;
-		public Vector2 center { get { return offset; } set { offset = value; } }
 
 		internal override Shape2D GetShape()
 		{
@@ -291,7 +272,7 @@ namespace UnityEngine
 					float ia = a.body != null ? a.body.InvMass : 0f, ib = b.body != null ? b.body.InvMass : 0f;
 					if (ia + ib <= 0f) continue;
 					if (!known) {
-						Collision2D ca = Collision(a.col, b.col, a.body, b.body), cb = Collision(b.col, a.col, b.body, a.body);
+						Collision2D ca = new Collision2D { collider = b.col }, cb = new Collision2D { collider = a.col };
 						events.Add(() => Send(a.col, b.col, "OnCollisionEnter2D", ca));
 						events.Add(() => Send(b.col, a.col, "OnCollisionEnter2D", cb));
 					}
@@ -305,12 +286,6 @@ namespace UnityEngine
 			}
 			contacts = now;
 			foreach (System.Action e in events) e();
-		}
-
-		static Collision2D Collision(Collider2D self, Collider2D other, Rigidbody2D selfBody, Rigidbody2D otherBody)
-		{
-			Vector2 vs = selfBody != null ? selfBody.velocity : Vector2.zero, vo = otherBody != null ? otherBody.velocity : Vector2.zero;
-			return new Collision2D { collider = other, otherCollider = self, rigidbody = otherBody, gameObject = other.gameObject, transform = other.transform, relativeVelocity = vo - vs };
 		}
 
 		// Push the bodies apart along n and remove the approaching part of their velocities (a little bounce).

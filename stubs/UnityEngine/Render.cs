@@ -7,7 +7,7 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-	public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2 }
+	public enum TransparencySortMode { Default = 0, Orthographic = 2 }
 
 	public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 
@@ -15,7 +15,6 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public Material material { get; set; }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingOrder { get; set; }
 
@@ -75,10 +74,6 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Material() { }
-		public Material(Material source) { if (source != null) { name = source.name; color = source.color; } }
-
-		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class Sprite : Object
@@ -138,8 +133,6 @@ namespace UnityEngine
 					rgba[i + 3] = 255;
 				}
 		}
-
-		public void Apply() { }
 
 		// An RGBA PNG of the texture (row 0 is the bottom, as in Unity).
 		public byte[] EncodeToPNG()

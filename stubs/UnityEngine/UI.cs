@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+	public enum TextAnchor { UpperLeft = 0, UpperRight = 2 }
 
 	public sealed class Canvas : Behaviour
 	{
@@ -29,8 +29,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction> calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
 		public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
 	}
 
@@ -40,8 +38,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
 	}
 }
@@ -136,18 +132,10 @@ namespace UnityEngine.UI
 	{
 		internal readonly List<Toggle> toggles = new List<Toggle>();
 
-		public bool allowSwitchOff { get; set; }
-
 		internal void NotifyToggleOn(Toggle toggle)
 		{
 			foreach (Toggle t in toggles.ToArray())
 				if (t != toggle && t != null) t.isOn = false;
-		}
-
-		public void SetAllTogglesOff()
-		{
-			foreach (Toggle t in toggles.ToArray())
-				if (t != null) t.isOn = false;
 		}
 	}
 
@@ -158,16 +146,14 @@ namespace UnityEngine.UI
 
 		float current;
 
-		public float minValue { get; set; }
-		public float maxValue { get; set; } = 1f;
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-		// Clamped to [minValue, maxValue]; a new value fires onValueChanged.
+		// Clamped to [0, 1]; a new value fires onValueChanged.
 		public float value
 		{
 			get { return current; }
 			set {
-				float v = Mathf.Clamp(value, minValue, maxValue);
+				float v = Mathf.Clamp01(value);
 				if (v == current) return;
 				current = v;
 				onValueChanged.Invoke(v);
