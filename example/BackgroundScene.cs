@@ -44,6 +44,8 @@ static class BackgroundScene
 
 		Starfield stars = SceneKit.Go("Starfield", t).AddComponent<Starfield>();
 		stars.transform.position = new Vector3(0f, 0f, 50f);
+		// Parallax follows the player's moves, as the near layer does; Starfield and TilingBackground wrap what moves.
+		stars.gameObject.AddComponent<Parallax>();
 		stars.depth = 50f;
 		stars.starCount = 40;
 		GameObject star = SceneKit.Prefab("Star");
@@ -54,6 +56,8 @@ static class BackgroundScene
 		GameObject dust = SceneKit.Go("DustTiles", t);
 		for (int i = 0; i < 4; i++)
 			Scenery("Dust" + i, dust.transform, new Vector3(i % 2 == 0 ? -20f : 20f, i < 2 ? -20f : 20f, 20f), true);
+		// Parallax ahead of TilingBackground: each move shifts the tiles, then wraps them.
+		dust.AddComponent<Parallax>();
 		dust.AddComponent<TilingBackground>();
 
 		GameObject near = SceneKit.Go("NearLayer", t);

@@ -247,7 +247,8 @@ public class Device
 	public void Show()
 	{
 		foreach (Text t in Active<Text>())
-			output.WriteLine(t.gameObject.name + ": " + t.text);
+			if (t.enabled)
+				output.WriteLine(t.gameObject.name + ": " + t.text);
 		foreach (Toggle t in Active<Toggle>())
 			output.WriteLine("[" + (t.isOn ? "x" : " ") + "] " + Caption(t));
 		foreach (Slider s in Active<Slider>())

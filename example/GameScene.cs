@@ -171,9 +171,10 @@ static class GameScene
 			r.pause.SetActive(false);
 			r.options.SetActive(true);
 		});
-		AddButton(r.pause, "Restart", g.Restart);
-		AddButton(r.pause, "Main Menu", g.MainMenu);
-		AddButton(r.pause, "Sandbox", g.Sandbox);
+		// Leaving the scene from the pause panel unpauses first, so game time runs in the scene it loads.
+		AddButton(r.pause, "Restart", () => { g.Pause(false); g.Restart(); });
+		AddButton(r.pause, "Main Menu", () => { g.Pause(false); g.MainMenu(); });
+		AddButton(r.pause, "Sandbox", () => { g.Pause(false); g.Sandbox(); });
 		AddButton(r.pause, "Quit", g.Quit);
 		r.stageBegin = StageBegin(c);
 		r.stageEnd = StageEnd(c, g);
@@ -402,20 +403,20 @@ static class GameScene
 		GameObject go = Group("SandboxMenu", canvas);
 		UiSandboxMenu m = go.AddComponent<UiSandboxMenu>();
 
-		Transform inv = MenuItem(go, "SandboxInvincibility", 0).transform;
+		Transform inv = MenuItem(SceneKit.Ui("SandboxInvincibility", go.transform), 0).transform;
 		ToggleGroup group = inv.gameObject.AddComponent<ToggleGroup>();
 		MenuToggle(inv, group, "Invincible: all", false, m.PlayerInvincibleAll);
 		MenuToggle(inv, group, "Invincible: heart", false, m.PlayerInvincibleHeart);
 		MenuToggle(inv, group, "Invincible: none", true, m.PlayerInvincibleNone);
 
-		Transform levels = MenuItem(go, "SandboxEnemyLevels", 0).transform;
+		Transform levels = MenuItem(SceneKit.Ui("SandboxEnemyLevels", go.transform), 0).transform;
 		group = levels.gameObject.AddComponent<ToggleGroup>();
 		MenuToggle(levels, group, "Enemy levels: rising", true, m.EnemyLevelProgressionOn);
 		MenuToggle(levels, group, "Enemy levels: fixed", false, m.EnemyLevelProgressionOff);
 
-		GameObject skip = MenuItem(go, "SandboxStageSkip", 1);
-		GameObject buttons = SceneKit.Ui("StageSkipButtons", skip.transform);
-		UiStageSkipButtons s = buttons.AddComponent<UiStageSkipButtons>();
+		// The buttons come ahead of the item on its object, so they exist when the item locks them on the first open.
+		GameObject skip = SceneKit.Ui("SandboxStageSkip", go.transform);
+		UiStageSkipButtons s = skip.AddComponent<UiStageSkipButtons>();
 		GameObject b = SceneKit.Prefab("StageSkipButton");
 		b.AddComponent<RectTransform>();
 		b.AddComponent<Image>();
@@ -425,16 +426,16 @@ static class GameScene
 		sb.text = SceneKit.Label("Button", b.transform);
 		SceneKit.Call(button, sb, "Clicked");
 		s.buttonPrefab = sb;
+		MenuItem(skip, 1);
 
 		AddButton(go, "Rebuild", m.Rebuild);
 		return go;
 	}
 
-	static GameObject MenuItem(GameObject menu, string serializedName, int stage)
+	static GameObject MenuItem(GameObject go, int stage)
 	{
-		GameObject go = SceneKit.Ui(serializedName, menu.transform);
 		UiSandboxMenuItem item = go.AddComponent<UiSandboxMenuItem>();
-		item.serializedName = serializedName;
+		item.serializedName = go.name;
 		item.unlockRequirementStage = stage;
 		item.unlockRequirementText = SceneKit.Label("Requirement", go.transform);
 		return go;

@@ -556,6 +556,8 @@ static class Prefabs
 	static AITurret Turret<TType>(string name, Heart heart, AITurret.RotationType rotation, AITurret.DefenseType defense) where TType : ShipTypeTurret
 	{
 		GameObject go = Stage(SceneKit.Prefab(name), 4);
+		// Under GameplayEntities, so the floating origin carries it as it does the other stage objects.
+		go.AddComponent<GameplayEntity>();
 		Body(go);
 		AITurret t = go.AddComponent<AITurret>();
 		t.heartPrefab = heart;

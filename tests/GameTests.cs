@@ -162,7 +162,7 @@ public class GameTests
 	}
 
 	// A shot of the enemy's in flight, or its beam on.
-	static bool Fired(AIShip enemy)
+	static bool Fired(Ship enemy)
 	{
 		return enemy.GetComponentInChildren<Beam>() || UnityEngine.Object.FindObjectsOfType<Projectile>().Any(p => p.Origin && p.Origin.Cluster == enemy);
 	}
@@ -252,17 +252,21 @@ public class GameTests
 		play.Do("key Escape");
 		Assert.Equal(Global.State.Gameplay, g.GetState());
 
+		// Each way out of the pause panel leads to a scene where time runs.
 		play.Do("key Escape", "click Restart", "wait 0.5");
 		Assert.NotSame(g, Global.Instance);
 		Assert.Equal(Global.State.KitChoice, Global.Instance.GetState());
+		Assert.Equal(1, Time.timeScale);
 		Stage1(play);
 		play.Do("key Escape", "click Main Menu", "wait 0.5");
 		Assert.Equal(0, Application.loadedLevel);
+		Assert.Equal(1, Time.timeScale);
 		play.Do("click Continue", "wait 0.5");
 		Stage1(play);
 		play.Do("key Escape", "click Sandbox", "wait 0.5");
 		Assert.True(Global.Instance.SandboxMode);
 		Assert.True(SceneReferences.Instance.shipHistory.activeSelf);
+		Assert.Equal(1, Time.timeScale);
 		play.Do("click Select", "key Escape", "click Quit");
 		Assert.True(EngineHost.QuitRequested);
 	}
@@ -331,8 +335,60 @@ public class GameTests
 		play.Do("key Tab");
 		Assert.True(SceneReferences.Instance.sandboxMenu.activeSelf);
 		Assert.Contains("[x] Invincible: none", play.Do("show"));
+		// Stage skips are locked until stage 2 is reached, from the first open on.
+		Assert.StartsWith("? 2 is not interactable", play.Do("click 2"));
 		play.Do("key Tab");
 		Assert.False(SceneReferences.Instance.sandboxMenu.activeSelf);
+		PlayerPrefs.SetInt("SandboxStageSkip", 1);
+		play.Do("key Tab", "click 2");
+		Assert.Equal(1, g.pendingStage);
+	}
+
+	// Turrets ride the floating origin with the other stage objects: the ship reaches them, they fire only
+	// within their range, and they despawn far away.
+	[Fact]
+	public void TurretsMoveWithTheWorldFireInRangeAndDespawnFarAway()
+	{
+		using var play = KitSelect();
+		Global g = Global.Instance;
+		g.scenarios[0] = g.difficulties[0].randomScenarios[1].scenarios[0].scenario;
+		g.population.aiLowLevelQuota = 0;
+		Stage1(play);
+		AITurret turret = UnityEngine.Object.FindObjectsOfType<AITurret>().First(t => t.GetComponentInChildren<Launcher>());
+		Chest chest = UnityEngine.Object.FindObjectOfType<Chest>();
+		turret.transform.position = new Vector3(0, 60, 0);
+		Vector3 apart = turret.transform.position - chest.transform.position;
+		play.Do("wait 2");
+		Assert.False(Fired(turret));
+		g.playerShip.transform.position = turret.transform.position + new Vector3(0, -10, 0);
+		play.Do("wait 0.1");
+		Assert.True(Vector2.Distance(apart, turret.transform.position - chest.transform.position) < 1);
+		Until(play, () => Fired(turret), 5);
+		g.playerShip.transform.position = turret.transform.position + new Vector3(0, -200, 0);
+		play.Do("wait 0.1");
+		Assert.True(turret == null);
+	}
+
+	// Flying one way, stars and dust tiles move and wrap around within their bounds.
+	[Fact]
+	public void StarsAndDustTilesMoveAndWrapAsTheShipFlies()
+	{
+		using var play = KitSelect();
+		Transform stars = UnityEngine.Object.FindObjectOfType<Starfield>().transform;
+		Transform tiles = UnityEngine.Object.FindObjectOfType<TilingBackground>().transform;
+		Vector3 star = stars.GetChild(0).position, tile = tiles.GetChild(0).position;
+		for (int i = 0; i < 30; i++)
+		{
+			Global.Instance.playerShip.transform.position = new Vector3(0, 8, 0);
+			play.Do("wait 0.04");
+		}
+		Assert.NotEqual(star, stars.GetChild(0).position);
+		Assert.NotEqual(tile, tiles.GetChild(0).position);
+		foreach (Transform t in tiles)
+			Assert.InRange(t.position.y, -22, 22);
+		// The field's window around the camera is about 197 high.
+		foreach (Transform t in stars)
+			Assert.InRange(t.position.y, -99, 99);
 	}
 
 	[Fact]
