@@ -114,11 +114,10 @@ static class Prefabs
 		megaMissile.explodeRadius = 2;
 		megaMissile.explodeEffectPrefab = boom;
 		ProjectileMine mine = Mine<ProjectileMine>("Mine", true);
-		// Shots come from the scene's ObjectPoolManager (awake by now); mines are not pooled, since a mine that
-		// exploded once never explodes again.
+		// Shots come from the scene's ObjectPoolManager (awake by now).
 		ObjectPoolManager pools = UnityEngine.Object.FindObjectOfType<ObjectPoolManager>();
 		if (pools)
-			foreach (Projectile p in new[] { laser, heavyLaser, spray, flame, torpedo, missile, miniMissile, megaMissile })
+			foreach (Projectile p in new[] { laser, heavyLaser, spray, flame, torpedo, missile, miniMissile, megaMissile, mine })
 				pools.objectPools.Add(new ObjectPool { pooledObject = p.gameObject, pooledAmount = 0, pool = new List<GameObject>() });
 
 		// Hearts

@@ -492,7 +492,11 @@ public class AIShip : Ship {
     }
 
     private bool stunned = false;
+    private Behavior unstunBehavior;
     public void Stun(float duration) {
+        // Unstun restores the behaviour from before the first of overlapping stuns.
+        if (!this.stunned)
+            this.unstunBehavior = this.behavior;
         this.stunned = true;
         BeginStay();
         this.heart.PlayStunEffect(true);
@@ -503,9 +507,9 @@ public class AIShip : Ship {
     }
 
     public void Unstun() {
-        // Unstun restores the behaviour that was current before the last change; if the lock
-        // blocks it the ship stays stunned.
-        if (this.oldBehavior != null && ChangeBehavior(this.oldBehavior)) {
+        // Unstun restores the behaviour from before the stun; if the lock blocks it the ship stays
+        // stunned. A later stun's Unstun does nothing once the ship is no longer stunned.
+        if (this.stunned && this.unstunBehavior != null && ChangeBehavior(this.unstunBehavior)) {
             this.stunned = false;
             this.heart.StopStunEffect();
         }
@@ -528,7 +532,7 @@ public class AIShip : Ship {
         
         // Only a collision with a Player-tagged cluster makes an armed ship attack.
         if (cluster.tag == "Player") {
-            if (hasWeapons)
+            if (hasWeapons && !this.stunned)
                 BeginAttack();
         }
     }
@@ -573,7 +577,7 @@ public class AIShip : Ship {
 
     /// <summary>
     /// When locked, nothing changes and oldBehavior keeps its earlier value; otherwise the current
-    /// behaviour becomes oldBehavior for Unstun.
+    /// behaviour becomes oldBehavior.
     /// </summary>
     private bool ChangeBehavior(Behavior behavior) {
         if (this.behaviorLocked)

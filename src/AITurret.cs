@@ -257,7 +257,11 @@ public class AITurret : Ship, ISpawnObject {
     }
 
     private bool stunned = false;
+    private Behavior unstunBehavior;
     public void Stun(float duration) {
+        // Unstun restores the behaviour from before the first of overlapping stuns.
+        if (!this.stunned)
+            this.unstunBehavior = this.behavior;
         this.stunned = true;
         BeginStay();
         this.heart.PlayStunEffect(true);
@@ -277,7 +281,7 @@ public class AITurret : Ship, ISpawnObject {
 
     public void Unstun() {
         // A dud never leaves the stun, even when a timed Unstun comes later.
-        if (this.oldBehavior != null && !this.dud && ChangeBehavior(this.oldBehavior)) {
+        if (this.stunned && this.unstunBehavior != null && !this.dud && ChangeBehavior(this.unstunBehavior)) {
             this.stunned = false;
             this.heart.StopStunEffect();
         }
@@ -301,7 +305,7 @@ public class AITurret : Ship, ISpawnObject {
         base.OnCollide(cluster);
 
         if (cluster.tag == "Player") {
-            if (hasWeapons)
+            if (hasWeapons && !this.stunned)
                 BeginAttack();
         }
     }

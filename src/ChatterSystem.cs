@@ -28,6 +28,8 @@ public class ChatterSystem : MonoBehaviour
 	private bool hideChatter = false;
 	private bool typing = false;
 	private bool advanceRequested = false;
+	private IEnumerator chatterRoutine;
+	private IEnumerator typeRoutine;
 
     private ShipEmote shipEmote;
 	private bool enableChatter = true;
@@ -118,7 +120,14 @@ public class ChatterSystem : MonoBehaviour
         // Clears a pending hide so a line shown right after the previous one finished is not
         // hidden on the next Update.
         hideChatter = false;
-		StartCoroutine(TypeChatterAndCheckForInput(text.Trim(), autoAdvance));
+		// The coroutines of a line still on screen are stopped, so they neither overwrite nor hide
+		// this one.
+		if (chatterRoutine != null) {
+			StopCoroutine(chatterRoutine);
+			StopCoroutine(typeRoutine);
+		}
+		chatterRoutine = TypeChatterAndCheckForInput(text.Trim(), autoAdvance);
+		StartCoroutine(chatterRoutine);
 
         MasterAudio.PlaySound("ChatterLoop");
 
@@ -126,7 +135,7 @@ public class ChatterSystem : MonoBehaviour
 	}
 
 	IEnumerator TypeChatterAndCheckForInput(string text, bool autoAdvance = true) {
-		IEnumerator routine = TypeChatter(text);
+		IEnumerator routine = typeRoutine = TypeChatter(text);
 		StartCoroutine(routine);
 
 		if (autoAdvance) {

@@ -25,6 +25,7 @@ public class Chest : MonoBehaviour, IDestructible
     public float baseMass = 1.0f;
 
 	UnitShake unitShake;
+	bool destroyed;
 
 	void Awake() {
 		transform.parent = Global.Instance.GameplayEntities.transform;
@@ -41,7 +42,11 @@ public class Chest : MonoBehaviour, IDestructible
 		}
 
 		// Destroy takes effect at the end of the frame, so this transform is still used below for
-		// the explosion, sound and spawn position.
+		// the explosion, sound and spawn position; a second hit in that frame finds it destroyed.
+		if (destroyed) {
+			return false;
+		}
+		destroyed = true;
 		Destroy(gameObject);
 		if (explosionPrefab) {
 			Instantiate(explosionPrefab, transform.position, transform.rotation);

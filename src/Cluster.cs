@@ -180,6 +180,7 @@ public class Cluster : MonoBehaviour
 
 
 			float unitMoment = 0;
+			float unitArea = 0;
 			BoxCollider2D box = unit.BoxCollider2D;
 			Vector2 boxCenter = box.center;
 			float halfBoxSizeX = box.size.x/2;
@@ -221,8 +222,10 @@ public class Cluster : MonoBehaviour
 				float denomeratorY = d * (0.25f * (d_y1 * d_y1 + d_y2 * d_y1 + d_y2 * d_y2)
 				       + (originY * d_y1 + originY * d_y2)) + 0.5f * originY * originY;
 				unitMoment += numerator * (denomeratorX + denomeratorY);
+				unitArea += 0.5f * numerator;
 			}
-			unitMoment *= unit.mass;
+			// The moment is of the box's area, so the unit's mass is spread over that area.
+			unitMoment *= unit.mass / unitArea;
 
 			totalMoment += unitMoment;
 		}
@@ -358,7 +361,7 @@ public class Cluster : MonoBehaviour
 	}
 
 	public int GetUnitCount() {
-		return grid.Count;
+		return GetUnits().Count;
 	}
 
 	public int GetHighestThrusterLevel() {

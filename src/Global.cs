@@ -643,7 +643,8 @@ public class Global : MonoBehaviour
 		mousePosition = mouseRay.GetPoint(distanceToPlane);
 
 		// Input is off each frame unless the current state below turns it back on.
-		playerShip.InputEnabled = false;
+		if (playerShip != null)
+			playerShip.InputEnabled = false;
 		
 		if (playerShip == null)
 		{
@@ -2283,7 +2284,7 @@ public class Global : MonoBehaviour
 				{
 					dialogue = ((DialogueList)stageList).list[selected];
 				}
-				else
+				else if (selected < total)
 				{
 					dialogue = commonStageIntros.list[selected - ((DialogueList)stageList).list.Length];
 				}

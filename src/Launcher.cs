@@ -229,7 +229,7 @@ public class Launcher : Unit
     /// </summary>
     public override float GetRange()
     {
-        float lifespan = projectilePrefab.GetLifespan(Level);
+        float lifespan = projectilePrefab.GetLifespan(Level) * projectileLifespanMultiplier;
         float speed = projectilePrefab.velocity * projectileSpeedMultiplier;
         float range = speed * lifespan;
         return range;

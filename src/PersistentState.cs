@@ -91,6 +91,7 @@ public class PersistentState : MonoBehaviour {
 		kitMemory = new Dictionary<string, ShipBlueprint>();
 		ResetNemesis();
 		SaveProgress();
+		SaveShipHistory();
 	}
 	
 	public void SetNemesis(AIShip aiShip, int stage) {
@@ -158,7 +159,7 @@ public class PersistentState : MonoBehaviour {
 	
 	public void SaveShipHistory() {
 		string saveFile = Application.persistentDataPath + "/ships.dat";
-		FileStream file = File.Create(saveFile);
+		using FileStream file = File.Create(saveFile);
 
 		BinaryFormatter bf = new BinaryFormatter();
 		bf.Serialize(file, shipHistory.ToArray());
@@ -168,7 +169,7 @@ public class PersistentState : MonoBehaviour {
 	void LoadShipHistory() {
 		string saveFile = Application.persistentDataPath + "/ships.dat";
 		if (File.Exists(saveFile)) {
-			FileStream file = File.Open(saveFile, FileMode.Open);
+			using FileStream file = File.Open(saveFile, FileMode.Open);
 
 			BinaryFormatter bf = new BinaryFormatter();
 			ShipBlueprint[] shipArray = ((ShipBlueprint[])bf.Deserialize(file));
@@ -196,7 +197,7 @@ public class PersistentState : MonoBehaviour {
 		}
 
 		string saveFile = Application.persistentDataPath + "/progress.dat";
-		FileStream file = File.Create(saveFile);
+		using FileStream file = File.Create(saveFile);
 		
 		BinaryFormatter bf = new BinaryFormatter();
 		bf.Serialize(file, progress);
@@ -209,7 +210,7 @@ public class PersistentState : MonoBehaviour {
 	void LoadProgress() {
 		string saveFile = Application.persistentDataPath + "/progress.dat";
 		if (File.Exists(saveFile)) {
-			FileStream file = File.Open(saveFile, FileMode.Open);
+			using FileStream file = File.Open(saveFile, FileMode.Open);
 			
 			BinaryFormatter bf = new BinaryFormatter();
 			progress = (Progress)bf.Deserialize(file);

@@ -99,7 +99,7 @@ public class Projectile : MonoBehaviour, IDestructible {
     /// Runs again each time the pool reuses this object, so age, health and velocity start over
     /// every time.
     /// </summary>
-    private void OnEnable() {
+    protected virtual void OnEnable() {
         age = 0;
         Health = 1;
         if (parentUnderGameplayEntities) {

@@ -22,6 +22,14 @@ public class ProjectileMine : Projectile {
         unitShake = GetComponent<UnitShake>();
     }
 
+    /// <summary>
+    /// A mine the pool reuses can explode again.
+    /// </summary>
+    protected override void OnEnable() {
+        base.OnEnable();
+        exploded = false;
+    }
+
     protected override void Update() {
         age += Time.deltaTime;
 

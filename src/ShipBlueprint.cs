@@ -74,7 +74,8 @@ public class ShipBlueprint : List<ShipBlueprintUnit> {
 			// The empty piece after the final ';' matches no case and is ignored.
 			switch (words[0]) {
 				case "customName":
-					customName = words[1];
+					// The name may hold commas, so it is the whole rest of the record.
+					customName = trim.Substring(words[0].Length + 1);
 					break;
 				case "creationTime":
 					// Exported with "O", so parse with "O"

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Completes on the Space key regardless of the remapped fire control.
+/// Completes on the fire control, as remapped.
 /// </summary>
 public class TutorialStepShoot : TutorialStep {
 
@@ -14,7 +14,7 @@ public class TutorialStepShoot : TutorialStep {
     base.Update();
 
     if (monitor) {
-      if (Input.GetKeyDown(KeyCode.Space)) {
+      if (ControlMap.Instance.Check("FireWeapons")) {
         Complete();
       }
     }

@@ -144,6 +144,7 @@ public class UiShipHistory : MonoBehaviour {
     void OnCreateItemResult(CreateItemResult_t result, bool bIOFailure) {
         if (bIOFailure) {
             print("OnCreateItemResult: IO Failure");
+            UploadFailed();
             return;
         }
 
@@ -152,6 +153,11 @@ public class UiShipHistory : MonoBehaviour {
         print("OnCreateItemResult: publishedFileId: " + publishedFileId);
         print("OnCreateItemResult: needsAgreement: " + needsAgreement);
         print("OnCreateItemResult: result.m_eResult: " + result.m_eResult);
+        // Without an item there is no file ID to save and nothing to upload.
+        if (result.m_eResult != EResult.k_EResultOK) {
+            UploadFailed();
+            return;
+        }
 
         // Save the generated file ID, overwrite files that contain the old ID
         var newBlueprint = currentBlueprint;
@@ -215,6 +221,12 @@ public class UiShipHistory : MonoBehaviour {
 
             Global.Instance.ShipWasShared();
         }
+    }
+
+    void UploadFailed() {
+        notification.text = "Upload failed!";
+        Invoke("HideNotification", 3f);
+        shareButton.interactable = true;
     }
 
     void Start() {

@@ -191,10 +191,10 @@ public class UnlockManager : MonoBehaviour
 
 	public void SetCurrentKit(int index, bool saveState = true)
 	{
-		// Without a previous kit the save below still has an index, so kit 0's slot receives the
+		// Without a previous kit there is no kit state to save, so no kit's slot receives the
 		// current ship.
 		if (!kitIndex.HasValue)
-			kitIndex = 0;
+			saveState = false;
 
 		if (saveState)
 			SaveCurrentKitState();

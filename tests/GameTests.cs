@@ -68,6 +68,10 @@ public class GameTests
 	{
 		using var play = KitSelect();
 		Global g = Global.Instance;
+		// With no intro to pick, the stage starts without one.
+		g.stageIntros = new Dialogue[0];
+		g.subsequentStageIntros[0].list = new Dialogue[0];
+		g.commonStageIntros.list = new Dialogue[0];
 		// A locked kit shows what unlocks it and cannot jump.
 		play.Do("click Brawler", "wait 0.1");
 		Assert.Contains("Button: Reach Stage 2 with Scout to unlock", play.Do("show"));
@@ -80,6 +84,7 @@ public class GameTests
 		Assert.Equal(0, g.Stage);
 		Assert.Contains("StageName: Stage 1", play.Do("show"));
 		Assert.False(g.refs.unlockManagerPrefab.starterKits[0].newFlag);
+		Until(play, () => SceneReferences.Instance.objective.gameObject.activeSelf, 10);
 	}
 
 	[Fact]
@@ -151,6 +156,21 @@ public class GameTests
 		Assert.True(enemy.heart.Health < 1);
 		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
 		Until(play, () => Fired(enemy), 10);
+
+		// Stunned twice over, or touched by the ship while stunned, it holds still, then attacks again; stunned
+		// while staying, it stays once the stun is over.
+		enemy.Stun(0.2f);
+		play.Do("wait 0.1");
+		enemy.Stun(0.2f);
+		enemy.OnCollide(g.playerShip);
+		Assert.Equal("Stay", enemy.GetCurrentBehaviorLabel());
+		play.Do("wait 0.5");
+		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
+		enemy.BeginStay();
+		enemy.Stun(0.1f);
+		play.Do("wait 0.3");
+		Assert.False(enemy.IsStunned());
+		Assert.Equal("Stay", enemy.GetCurrentBehaviorLabel());
 
 		int cash = UnityEngine.Object.FindObjectsOfType<PickupCash>().Length;
 		Kill(enemy, Gun);
@@ -308,9 +328,14 @@ public class GameTests
 		Until(play, step("TutorialStepDestroy"));
 		foreach (TutorialTarget t in UnityEngine.Object.FindObjectsOfType<TutorialTarget>().Take(3))
 			t.TakeDamage(1, Gun);
+		// A blueprint kept for the Scout kit (as from an earlier game) outlasts the first kit choice.
+		ShipBlueprint kept = new ShipBlueprint();
+		PersistentState.Instance.kitMemory["KitScout"] = kept;
 		Until(play, () => g.GetState() == Global.State.KitChoice, 20);
 		Assert.True(SceneReferences.Instance.kitSelect.activeSelf);
 		Assert.True(PersistentState.Instance.progress.tutorial);
+		play.Do("click Scout", "wait 0.5");
+		Assert.Same(kept, PersistentState.Instance.kitMemory["KitScout"]);
 	}
 
 	static string FindStep()

@@ -155,6 +155,23 @@ public class MenuTests
 		Assert.Equal(frame, Time.frameCount);
 	}
 
+	// A line shown over another stays its own full time, the first line's timers neither hiding nor retyping it.
+	[Fact]
+	public void ChatterLineShownOverAnotherStaysItsFullTime()
+	{
+		using var play = new Play();
+		ToMenu(play);
+		ChatterSystem chat = ChatterSystem.Instance;
+		chat.Chatter(null, "A", Color.white, "First line", Vector3.zero);
+		play.Do("wait 1");
+		chat.Chatter(null, "B", Color.white, "Second line", Vector3.zero);
+		play.Do("wait 1.5");
+		Assert.True(chat.IsChatterDisplayed());
+		Assert.Equal("Second line", chat.chatterLine.text);
+		play.Do("wait 1");
+		Assert.False(chat.IsChatterDisplayed());
+	}
+
 	[Fact]
 	public void ContinuePlaysTheIntroThenLoadsTheGame()
 	{

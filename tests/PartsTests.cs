@@ -176,6 +176,10 @@ public class PartsTests
 		chest.minValue = chest.maxValue = 40;
 		Assert.False(chest.TakeDamage(1, kit[0]));
 		Assert.True(chest.TakeDamage(1, Ship.heart));
+		// A second hit in the same frame drops nothing more.
+		int dropped = Object.FindObjectsOfType<Unit>().Count(u => u.Cluster.IsDebrisCluster());
+		Assert.False(chest.TakeDamage(1, Ship.heart));
+		Assert.Equal(dropped, Object.FindObjectsOfType<Unit>().Count(u => u.Cluster.IsDebrisCluster()));
 		play.Do("wait 0.1");
 		Assert.True(chest == null);
 		Unit[] drops = Object.FindObjectsOfType<Unit>().Where(u => u.Cluster.IsDebrisCluster()).Except(kit).ToArray();
@@ -187,6 +191,25 @@ public class PartsTests
 			Assert.True(!unlocks.IsUnitUnlockable(prefab) || unlocks.IsUnitUnlocked(prefab), u.serializedName);
 			Assert.False(u.TakeDamage(1000));
 			Assert.Equal(1f, u.Health);
+		}
+	}
+
+	// The ship's mine layer lays mines that explode at their time; a mine the pool hands out again explodes too.
+	[Fact]
+	public void LaidMinesExplodeEachTimeThePoolHandsThemOut()
+	{
+		using var play = UnitTests.KitSelect();
+		ClearDebris();
+		Add("LauncherMine", Ship.heart, 0, 0, IntVector2.up);
+		ProjectileMine first = null;
+		for (int shot = 0; shot < 2; shot++)
+		{
+			play.Do("key Space", "wait 0.1");
+			ProjectileMine mine = Object.FindObjectsOfType<ProjectileMine>().Single();
+			Assert.Same(first ?? mine, mine);
+			first = mine;
+			play.Do("wait " + (mine.explodeTime + 0.5f));
+			Assert.False(mine.gameObject.activeSelf);
 		}
 	}
 

@@ -43,25 +43,35 @@ public class SlipTests
 		Assert.Equal("Destroy a <color=#FF0000FF>Level 2+</color> enemy", SceneReferences.Instance.objective.text);
 	}
 
-	// A turret built in play (the kit's units are unlocked for enemies by then). Stunned twice, it comes back
-	// from the second stun holding still (the stale Unstun, jobs.md S8): the one way out of its attack. A hit
-	// from the player then starts the attack again.
+	// A turret built in play (the kit's units are unlocked for enemies by then). Stunned twice over, or touched by
+	// the ship while stunned, it comes back to its attack. With the player ship gone it floats; once the ship is
+	// back, a hit from it starts the attack again.
 	[Fact]
 	public void DamagedTurretWithWeaponsBeginsItsAttack()
 	{
 		using var play = UnitTests.KitSelect();
-		Scenario turrets = Global.Instance.difficulties[0].randomScenarios[1].scenarios[0].scenario;
+		Global g = Global.Instance;
+		Scenario turrets = g.difficulties[0].randomScenarios[1].scenarios[0].scenario;
 		AITurret prefab = turrets.stageObjectSets[0].stageObject.GetComponent<AITurret>();
 		play.Do("click Jump", "wait 8");
 		AITurret turret = Object.Instantiate(prefab, new Vector3(0, 15, 0), Quaternion.identity) as AITurret;
 		play.Do("wait 0.5");
 		Assert.True(turret.GetWeaponCount() > 0);
 		Assert.Equal("Attack", turret.GetCurrentBehaviorLabel());
-		turret.Stun(0.1f);
-		turret.Stun(0.1f);
-		play.Do("wait 0.5");
+		PlayerShip ship = g.playerShip;
+		turret.Stun(0.2f);
+		play.Do("wait 0.1");
+		turret.Stun(0.2f);
+		turret.OnCollide(ship);
 		Assert.Equal("Stay", turret.GetCurrentBehaviorLabel());
-		turret.heart.TakeDamage(0.1f, Global.Instance.playerShip.heart);
+		play.Do("wait 0.5");
+		Assert.Equal("Attack", turret.GetCurrentBehaviorLabel());
+
+		g.playerShip = null;
+		play.Do("wait 0.5");
+		g.playerShip = ship;
+		Assert.Equal("Float", turret.GetCurrentBehaviorLabel());
+		turret.heart.TakeDamage(0.1f, ship.heart);
 		Assert.Equal("Attack", turret.GetCurrentBehaviorLabel());
 	}
 }

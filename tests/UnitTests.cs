@@ -77,6 +77,11 @@ public class UnitTests
 		Assert.Same(Ship, girder.Cluster);
 		Assert.Same(girder, Ship.ReadGrid(cell));
 		Assert.Equal(mass + girder.mass, Ship.rigidbody2D.mass, 3);
+
+		// A loose 1x3 girder turns as a 1x3 box of its mass about its centre.
+		Unit bar = UnlockManager.Instance.UnitLookup["Girder1x3"].NewUnit(0);
+		bar.NewDebris();
+		Assert.Equal(bar.mass * 10 / 12, bar.Cluster.rigidbody2D.inertia, 3);
 	}
 
 	[Fact]
@@ -97,7 +102,7 @@ public class UnitTests
 		Cluster debris = gun.Cluster;
 		Assert.True(debris.IsDebrisCluster());
 		Assert.Same(debris, arm.Cluster);
-		Assert.Equal(4, debris.GetUnitCount());
+		Assert.Equal(2, debris.GetUnitCount());
 		Assert.Equal(turn, (gun.transform.eulerAngles.z - arm.transform.eulerAngles.z + 360) % 360, 1);
 	}
 
