@@ -157,16 +157,18 @@ public class GameTests
 		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
 		Until(play, () => Fired(enemy), 10);
 
-		// Stunned twice over, or touched by the ship while stunned, it holds still, then attacks again; stunned
-		// while staying, it stays once the stun is over.
-		enemy.Stun(0.2f);
-		play.Do("wait 0.1");
-		enemy.Stun(0.2f);
+		// Stunned twice over, or touched by the ship while stunned, it holds still, then attacks again, and the
+		// second stun's timer changes nothing after that; stunned while staying, it stays once the stun is over.
+		enemy.Stun(0.3f);
+		play.Do("wait 0.2");
+		enemy.Stun(0.3f);
 		enemy.OnCollide(g.playerShip);
 		Assert.Equal("Stay", enemy.GetCurrentBehaviorLabel());
-		play.Do("wait 0.5");
+		play.Do("wait 0.2");
 		Assert.Equal("Attack", enemy.GetCurrentBehaviorLabel());
 		enemy.BeginStay();
+		play.Do("wait 0.3");
+		Assert.Equal("Stay", enemy.GetCurrentBehaviorLabel());
 		enemy.Stun(0.1f);
 		play.Do("wait 0.3");
 		Assert.False(enemy.IsStunned());
