@@ -8,6 +8,7 @@ public class TutorialTarget : MonoBehaviour, IDestructible {
   public GameObject explosionPrefab;
   SpriteRenderer spriteRenderer;
   UnitShake unitShake;
+  bool dead;
 
   void Awake() {
     // Reparented under gameplay entities, so clearing those entities also removes targets.
@@ -38,6 +39,11 @@ public class TutorialTarget : MonoBehaviour, IDestructible {
   /// Only non-silent deaths count toward the tutorial and play effects.
   /// </summary>
   public virtual void Die(Cluster culprit, bool silent = true) {
+    // Destroy takes effect at the end of the frame, so a second hit in that frame is not counted again.
+    if (dead) {
+      return;
+    }
+    dead = true;
     if (!silent) {
       Global.Instance.tutorialTargetsDestroyed++;
 

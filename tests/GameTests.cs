@@ -330,9 +330,10 @@ public class GameTests
 		Until(play, step("TutorialStepDestroy"));
 		TutorialTarget[] targets = UnityEngine.Object.FindObjectsOfType<TutorialTarget>().Take(3).ToArray();
 		// Two hits on one target in a frame count once.
+		int destroyed = g.tutorialTargetsDestroyed;
 		targets[0].TakeDamage(1, Gun);
 		targets[0].TakeDamage(1, Gun);
-		Assert.Equal(1, g.tutorialTargetsDestroyed);
+		Assert.Equal(destroyed + 1, g.tutorialTargetsDestroyed);
 		foreach (TutorialTarget t in targets.Skip(1))
 			t.TakeDamage(1, Gun);
 		// A blueprint kept for the Scout kit (as from an earlier game) outlasts the first kit choice.
