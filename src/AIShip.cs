@@ -492,11 +492,10 @@ public class AIShip : Ship {
     }
 
     private bool stunned = false;
-    private Behavior unstunBehavior;
     public void Stun(float duration) {
         // Unstun restores the behaviour from before the first of overlapping stuns.
         if (!this.stunned)
-            this.unstunBehavior = this.behavior;
+            this.oldBehavior = this.behavior;
         this.stunned = true;
         BeginStay();
         this.heart.PlayStunEffect(true);
@@ -509,7 +508,7 @@ public class AIShip : Ship {
     public void Unstun() {
         // Unstun restores the behaviour from before the stun; if the lock blocks it the ship stays
         // stunned. A later stun's Unstun does nothing once the ship is no longer stunned.
-        if (this.stunned && this.unstunBehavior != null && ChangeBehavior(this.unstunBehavior)) {
+        if (this.stunned && this.oldBehavior != null && ChangeBehavior(this.oldBehavior)) {
             this.stunned = false;
             this.heart.StopStunEffect();
         }
@@ -576,13 +575,11 @@ public class AIShip : Ship {
     }
 
     /// <summary>
-    /// When locked, nothing changes and oldBehavior keeps its earlier value; otherwise the current
-    /// behaviour becomes oldBehavior.
+    /// When locked, nothing changes.
     /// </summary>
     private bool ChangeBehavior(Behavior behavior) {
         if (this.behaviorLocked)
             return false;
-        this.oldBehavior = this.behavior;
         this.behavior = behavior;
         return true;
     }

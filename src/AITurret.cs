@@ -257,11 +257,10 @@ public class AITurret : Ship, ISpawnObject {
     }
 
     private bool stunned = false;
-    private Behavior unstunBehavior;
     public void Stun(float duration) {
         // Unstun restores the behaviour from before the first of overlapping stuns.
         if (!this.stunned)
-            this.unstunBehavior = this.behavior;
+            this.oldBehavior = this.behavior;
         this.stunned = true;
         BeginStay();
         this.heart.PlayStunEffect(true);
@@ -281,7 +280,7 @@ public class AITurret : Ship, ISpawnObject {
 
     public void Unstun() {
         // A dud never leaves the stun, even when a timed Unstun comes later.
-        if (this.stunned && this.unstunBehavior != null && !this.dud && ChangeBehavior(this.unstunBehavior)) {
+        if (this.stunned && this.oldBehavior != null && !this.dud && ChangeBehavior(this.oldBehavior)) {
             this.stunned = false;
             this.heart.StopStunEffect();
         }
@@ -328,7 +327,6 @@ public class AITurret : Ship, ISpawnObject {
     private bool ChangeBehavior(Behavior behavior) {
         if (this.behaviorLocked)
             return false;
-        this.oldBehavior = this.behavior;
         this.behavior = behavior;
         return true;
     }
