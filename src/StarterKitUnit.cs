@@ -10,9 +10,3 @@ public struct StarterKitUnit
 	public int quantity;
 	public int level;
 }
-
-[System.Serializable]
-public struct DialogueList
-{
-	public Dialogue[] list;
-}

@@ -1,0 +1,5 @@
+[System.Serializable]
+public struct DialogueList
+{
+	public Dialogue[] list;
+}
