@@ -2,7 +2,7 @@
 // chatter, achievements, SceneReferences with the canvas groups (kit select, ship history, HUD, pause, options,
 // stage begin/end, progress, game over, credits, epilogue, sandbox menu, tutorial UI, header, objective, fader),
 // the world anchors, and Global with its data (the prefabs and their lists come from Prefabs.Build).
-// Order as jobs.md 2.2 asks: SceneReferences wakes before Global, Global before anything reading Global.Instance
+// Order: SceneReferences wakes before Global, Global before anything reading Global.Instance
 // in Awake/OnEnable (the canvas groups, the parallax background, the Background scene Global.Awake loads).
 using System.Collections.Generic;
 using UnityEngine;

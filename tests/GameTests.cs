@@ -1,4 +1,4 @@
-// The jobs of the game scene (issue 5), played through the "default" and "Background" scenes example/ builds
+// The jobs of the game scene, played through the "default" and "Background" scenes example/ builds
 // and its typed commands.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// The jobs of the main menu (issue 4), played through the "MainMenu" scene example/ builds and its typed commands.
+// The jobs of the main menu, played through the "MainMenu" scene example/ builds and its typed commands.
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;

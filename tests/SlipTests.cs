@@ -1,4 +1,4 @@
-// The three slips of issue 6, each through the game it stopped: kill rewards, colour tags, turrets striking back.
+// Kill rewards, colour tags and turrets striking back, each played through the game.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// The jobs of Unit and its siblings (issue 3), on the player ship of the "default" scene.
+// The jobs of Unit and its siblings, on the player ship of the "default" scene.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
