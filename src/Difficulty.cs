@@ -14,7 +14,7 @@ public class Difficulty : MonoBehaviour
 	// Used by UI component
 	public string description;
 
-	// The random selection used for the background star field
+	// Weighted scenario sets that fill the stage slots left empty
 	public ScenarioSet[] randomScenarios;
 
 	/// <summary>

@@ -26,7 +26,7 @@ public class UiDifficultyList : MonoBehaviour {
       // Sharing one ToggleGroup makes the options mutually exclusive.
       toggle.group = GetComponent<ToggleGroup>();
 
-      // Record first difficulty.
+      // Record the saved difficulty.
       if (i == savedIndex) {
         Global.Instance.currentDifficulty = Global.Instance.difficulties[i];
         toggle.isOn = true;

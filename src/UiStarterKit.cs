@@ -18,8 +18,7 @@ public class UiStarterKit : MonoBehaviour
 
 	void Awake()
 	{
-		// Wrapped in a lambda because Click is private and the listener is added in code, not in
-		// the Inspector.
+		// The listener is added in code, not in the Inspector.
 		button.onClick.AddListener(() => Click());
 	}
 
