@@ -53,7 +53,7 @@ public class Heart : Unit
 
 		// The inner thrusters sit at 20% of the width from the centre, the outer ones at the
 		// edges.
-		Vector3 size = ((Vector3)BoxCollider2D.size);
+		Vector2 size = BoxCollider2D.size;
 		float innerX = size.x * 0.2f;
 		float outerX = size.x * 0.5f;
 		float outerY = size.y * 0.5f;
@@ -198,7 +198,7 @@ public class Heart : Unit
 	{
 		base.FixedUpdate();
 
-		Vector3 size = ((Vector3)BoxCollider2D.size);
+		Vector2 size = BoxCollider2D.size;
 		float innerX = size.x * 0.2f;
 		float outerX = size.x * 0.5f;
 		float outerY = size.y * 0.5f;

@@ -160,7 +160,7 @@ public class Launcher : Unit
     {
         if (shipMovementDelay > 0)
         {
-            AIShip aiShip = Cluster is AIShip ? Cluster as AIShip : null;
+            AIShip aiShip = Cluster as AIShip;
             if (aiShip)
                 aiShip.movementDelay = Mathf.Max(aiShip.movementDelay, shipMovementDelay);
         }

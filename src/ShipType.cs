@@ -137,7 +137,6 @@ public class ShipType : MonoBehaviour
 		float factor = Mathf.Pow(Random.value, exp);
 
 		// finally pick the number
-		int num = min + (int)(range * factor);
-		return num;
+		return min + (int)(range * factor);
 	}
 }

@@ -49,7 +49,7 @@ public class TutorialTarget : MonoBehaviour, IDestructible {
 
       // Spawn effect.
       if (explosionPrefab != null) {
-        GameObject explosion = Instantiate(explosionPrefab, transform.position, transform.rotation) as GameObject;
+        Instantiate(explosionPrefab, transform.position, transform.rotation);
       }
 
       MasterAudio.PlaySound3DAtTransformAndForget("ModuleDestroyed", transform);
