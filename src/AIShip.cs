@@ -40,7 +40,7 @@ public class AIShip : Ship {
 
     private float facingDotThreshold = 0.7f;
 
-    private float daTolerance;
+    private float angularVelocityTolerance;
 
     private ParticleSystem radarPing;
     private bool hasWeapons;
@@ -256,11 +256,11 @@ public class AIShip : Ship {
         var curAngularVelocity = this.rigidbody2D.angularVelocity * Mathf.Deg2Rad;
         // daTolerance gives a dead band around the required rate so A and D are not both toggled
         // by tiny errors.
-        if (curAngularVelocity < reqAngularVelocity - this.daTolerance) {
+        if (curAngularVelocity < reqAngularVelocity - this.angularVelocityTolerance) {
             this.keys[KeyCode.A] = true;
             this.keys[KeyCode.D] = false;
             this.keys[KeyCode.W] = false;
-        } else if (curAngularVelocity > reqAngularVelocity + this.daTolerance) {
+        } else if (curAngularVelocity > reqAngularVelocity + this.angularVelocityTolerance) {
             this.keys[KeyCode.A] = false;
             this.keys[KeyCode.D] = true;
             this.keys[KeyCode.W] = false;
@@ -342,10 +342,10 @@ public class AIShip : Ship {
             }
 
             var curAngularVelocity = this.rigidbody2D.angularVelocity * Mathf.Deg2Rad;
-            if (curAngularVelocity < reqAngularVelocity - this.daTolerance) {
+            if (curAngularVelocity < reqAngularVelocity - this.angularVelocityTolerance) {
                 this.keys[KeyCode.A] = true;
                 this.keys[KeyCode.D] = false;
-            } else if (curAngularVelocity > reqAngularVelocity + this.daTolerance) {
+            } else if (curAngularVelocity > reqAngularVelocity + this.angularVelocityTolerance) {
                 this.keys[KeyCode.A] = false;
                 this.keys[KeyCode.D] = true;
             } else {
@@ -422,7 +422,7 @@ public class AIShip : Ship {
             force.Normalize();
 
             var reqAngularVelocity = 0f;
-            var theta = this.transform.eulerAngles.z * 0.017453292f;
+            var theta = this.transform.eulerAngles.z * Mathf.Deg2Rad;
             var sinTheta = Mathf.Sin(theta);
             var cosTheta = Mathf.Cos(theta);
             var forceDot = Vector2.Dot(force, new Vector2(-cosTheta, -sinTheta));
@@ -438,11 +438,11 @@ public class AIShip : Ship {
                 reqAngularVelocity = forceDot;
             }
 
-            var curAngularVelocity = this.rigidbody2D.angularVelocity * 0.017453292f;
-            if (curAngularVelocity < reqAngularVelocity - this.daTolerance) {
+            var curAngularVelocity = this.rigidbody2D.angularVelocity * Mathf.Deg2Rad;
+            if (curAngularVelocity < reqAngularVelocity - this.angularVelocityTolerance) {
                 this.keys[KeyCode.A] = true;
                 this.keys[KeyCode.D] = false;
-            } else if (curAngularVelocity > reqAngularVelocity + this.daTolerance) {
+            } else if (curAngularVelocity > reqAngularVelocity + this.angularVelocityTolerance) {
                 this.keys[KeyCode.A] = false;
                 this.keys[KeyCode.D] = true;
             } else {
@@ -639,7 +639,6 @@ public class AIShip : Ship {
 
     public string GetChatterName() {
         // Levels are shown one-based, so Level 0 reads as "Level 1".
-        var result = this.designation + " - Level " + (this.Level + 1);
-        return result;
+        return this.designation + " - Level " + (this.Level + 1);
     }
 }

@@ -46,7 +46,7 @@ public class AITurret : Ship, ISpawnObject {
 
     private float facingDotThreshold = 0.7f;
 
-    private float daTolerance;
+    private float angularVelocityTolerance;
 
     private bool hasWeapons;
 
@@ -215,10 +215,10 @@ public class AITurret : Ship, ISpawnObject {
             // are never pressed, so turrets rotate but do not thrust.
             if (rotationType == RotationType.FacePlayer) {
                 var curAngularVelocity = this.rigidbody2D.angularVelocity * Mathf.Deg2Rad;
-                if (curAngularVelocity < reqAngularVelocity - this.daTolerance) {
+                if (curAngularVelocity < reqAngularVelocity - this.angularVelocityTolerance) {
                     this.keys[KeyCode.A] = true;
                     this.keys[KeyCode.D] = false;
-                } else if (curAngularVelocity > reqAngularVelocity + this.daTolerance) {
+                } else if (curAngularVelocity > reqAngularVelocity + this.angularVelocityTolerance) {
                     this.keys[KeyCode.A] = false;
                     this.keys[KeyCode.D] = true;
                 } else {
@@ -293,8 +293,8 @@ public class AITurret : Ship, ISpawnObject {
             // Damage from another turret does not stun, so turrets cannot keep each other
             // disabled.
             var culpritCluster = (culpritUnit ? culpritUnit.Cluster : null);
-            var isSelfStun = culpritCluster && culpritCluster is AITurret;
-            if (!isSelfStun)
+            var isFromTurret = culpritCluster && culpritCluster is AITurret;
+            if (!isFromTurret)
                 Stun(this.stunDuration);
         } else if (this.hasWeapons && !this.stunned)
             BeginAttack();
