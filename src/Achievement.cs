@@ -66,17 +66,17 @@ public class Achievement : MonoBehaviour
 	{
 		// check all conditions before granting it
 		// first, make sure we're within the time limit
-		bool won = (timeLimit <= 0f || Global.Instance.GameDuration < timeLimit);
+		bool withinTimeLimit = (timeLimit <= 0f || Global.Instance.GameDuration < timeLimit);
 
-		bool isDifficulty = (allowedDifficulties.Length == 0 || allowedDifficulties.Contains(Global.Instance.currentDifficulty));
-		bool isKit = (allowedKits.Length == 0 || allowedKits.Contains(UnlockManager.Instance.GetCurrentKit()));
+		bool difficultyAllowed = (allowedDifficulties.Length == 0 || allowedDifficulties.Contains(Global.Instance.currentDifficulty));
+		bool kitAllowed = (allowedKits.Length == 0 || allowedKits.Contains(UnlockManager.Instance.GetCurrentKit()));
 		// With failOnAttach, the player must have started with only the heart and attached nothing
 		// during the game.
 		bool attach = (!failOnAttach || ((Global.Instance.StartedWithHeartOnly && !Global.Instance.AttachedDuringGame)));
 		bool upgrade = (!failOnAttachUpgrade || !Global.Instance.AttachedUpgradeDuringGame);
 
 		// setting granted grants the achievement
-		if(!Granted && won && isDifficulty && isKit && attach && upgrade)
+		if(!Granted && withinTimeLimit && difficultyAllowed && kitAllowed && attach && upgrade)
 		{
 			print("Achievement " + steamAchievementName + " granted!");
 			Granted = true;

@@ -43,11 +43,11 @@ public class AchievementDestroy : Achievement
 			int numFound = 0;
 			foreach(Unit unit in units)
 			{
-				foreach(Unit r in requiredUnits)
+				foreach(Unit requiredUnit in requiredUnits)
 				{
 					// Matched by serializedName; each player unit counts at most once, even when
 					// several required entries match it.
-					if(unit.serializedName == r.serializedName)
+					if(unit.serializedName == requiredUnit.serializedName)
 					{
 						++numFound;
 						break;

@@ -46,7 +46,7 @@ public class AchievementStage : Achievement
 		bool onCompleteMatches = (onComplete == stageComplete);
 		// Requires at least this many upgrade girders on the player ship; zero or less means no
 		// requirement.
-		bool levelsMatch = (requiredUpgradeUnits <= 0 || (Global.Instance.playerShip.GetUpgradeGirders().Count >= requiredUpgradeUnits)); // list must not have fewer entries that we require
+		bool upgradesMatch = (requiredUpgradeUnits <= 0 || (Global.Instance.playerShip.GetUpgradeGirders().Count >= requiredUpgradeUnits)); // list must not have fewer entries that we require
 		
 		bool destroyedMinMax = true;
 		// Both bounds are inclusive; -1 turns either bound off.
@@ -59,6 +59,6 @@ public class AchievementStage : Achievement
 			destroyedMinMax = false;
 		}
 
-		return stageMatches && onCompleteMatches && levelsMatch && destroyedMinMax;
+		return stageMatches && onCompleteMatches && upgradesMatch && destroyedMinMax;
 	}
 }

@@ -62,10 +62,10 @@ public class Chest : MonoBehaviour, IDestructible
 		if (unlockedUnitsOnly) {
 			List<WeightedUnit> unlockedUnits = new List<WeightedUnit>();
 			foreach (WeightedUnit unit in units) {
-				bool unitLocked = UnlockManager.Instance.IsUnitUnlockable(unit.unitPrefab);
+				bool unitUnlockable = UnlockManager.Instance.IsUnitUnlockable(unit.unitPrefab);
 				// Kept if the unit is not unlockable at all, or is unlockable and already
 				// unlocked.
-				if (!unitLocked || unitLocked && UnlockManager.Instance.IsUnitUnlocked(unit.unitPrefab)) {
+				if (!unitUnlockable || unitUnlockable && UnlockManager.Instance.IsUnitUnlocked(unit.unitPrefab)) {
 					unlockedUnits.Add(unit);
 				}
 			}

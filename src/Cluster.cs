@@ -217,11 +217,11 @@ public class Cluster : MonoBehaviour
 				float d_y2 = corner2.y - originY;
 
 				float numerator = (d_x1 * d_y2) - (d_y1 * d_x2);
-				float denomeratorX = d * (0.25f * (d_x1 * d_x1 + d_x2 * d_x1 + d_x2 * d_x2)
+				float momentTermX = d * (0.25f * (d_x1 * d_x1 + d_x2 * d_x1 + d_x2 * d_x2)
 				       + (originX * d_x1 + originX * d_x2)) + 0.5f * originX * originX;
-				float denomeratorY = d * (0.25f * (d_y1 * d_y1 + d_y2 * d_y1 + d_y2 * d_y2)
+				float momentTermY = d * (0.25f * (d_y1 * d_y1 + d_y2 * d_y1 + d_y2 * d_y2)
 				       + (originY * d_y1 + originY * d_y2)) + 0.5f * originY * originY;
-				unitMoment += numerator * (denomeratorX + denomeratorY);
+				unitMoment += numerator * (momentTermX + momentTermY);
 				unitArea += 0.5f * numerator;
 			}
 			// The moment is of the box's area, so the unit's mass is spread over that area.
@@ -307,7 +307,7 @@ public class Cluster : MonoBehaviour
 		//
 		//	THIS IS EXPENSIVE BECAUSE IT CALLS GETUNITS EVERYTIME
 		//
-		bool renderer = true;
+		bool allVisible = true;
 		List<Unit> units = GetUnits();
 		if (units == null) {
 			return false;
@@ -315,12 +315,12 @@ public class Cluster : MonoBehaviour
 
 		foreach (Unit unit in units) {
 			if (!unit.IsVisible()) {
-				renderer = false;
+				allVisible = false;
 				break;
 			}
 		}
 
-		return renderer;
+		return allVisible;
 	}
 
 	public int GetLauncherCount() {
@@ -456,8 +456,8 @@ public class Cluster : MonoBehaviour
 	}
 
 	protected virtual void ImportHeart(ShipBlueprintUnit unit) {
-		Unit heartUnit = UnlockManager.Instance.UnitLookup[unit.unitLookupName];
-		Unit newUnit = heartUnit.NewUnit(unit.level);
+		Unit heartPrefab = UnlockManager.Instance.UnitLookup[unit.unitLookupName];
+		Unit newUnit = heartPrefab.NewUnit(unit.level);
 		newUnit.transform.parent = transform;
 		newUnit.transform.localPosition = Vector3.zero;
 		newUnit.transform.localRotation = Quaternion.identity;

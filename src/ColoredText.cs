@@ -36,15 +36,15 @@ public class ColoredText {
 
     public Vector2 CalcSize() {
         GUIContent label = new GUIContent(text);
-        Vector2 s;
+        Vector2 size;
 
         if (style != null) {
-            s = style.CalcSize(label);
+            size = style.CalcSize(label);
         } else {
-            s = GUI.skin.label.CalcSize(label);
+            size = GUI.skin.label.CalcSize(label);
         }
 
-        return s;
+        return size;
     }
 }
 

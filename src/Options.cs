@@ -30,12 +30,12 @@ public class Options : MonoBehaviour {
 		musicVolume.value = MasterAudio.PlaylistMasterVolume;
 
 		foreach (var res in Screen.resolutions) {
-			UiResolutionOption obj = Instantiate(resolutionOptionPrefab) as UiResolutionOption;
-			obj.transform.SetParent(resolutionOptions.transform, false);
-			obj.toggle = obj.GetComponent<Toggle>();
-			obj.toggle.group = resolutionOptions;
-			obj.res = res;
-			obj.label.text = "" + res.width + " x " + res.height;
+			UiResolutionOption option = Instantiate(resolutionOptionPrefab) as UiResolutionOption;
+			option.transform.SetParent(resolutionOptions.transform, false);
+			option.toggle = option.GetComponent<Toggle>();
+			option.toggle.group = resolutionOptions;
+			option.res = res;
+			option.label.text = "" + res.width + " x " + res.height;
 		}
 
 		fullscreenToggle.isOn = Screen.fullScreen;

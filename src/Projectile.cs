@@ -148,15 +148,15 @@ public class Projectile : MonoBehaviour, IDestructible {
                         spriteRenderer.color.b, alpha);
             }
 
-            foreach (ParticleSystem spriteRenderer in particleSystems) {
-                ParticleSystem.Particle[] particles = new ParticleSystem.Particle[spriteRenderer.particleCount];
+            foreach (ParticleSystem particleSystem in particleSystems) {
+                ParticleSystem.Particle[] particles = new ParticleSystem.Particle[particleSystem.particleCount];
 
-                int count = spriteRenderer.GetParticles(particles);
+                int count = particleSystem.GetParticles(particles);
                 for (int i = 0; i < count; i++) {
                     particles[i].color = new Color32(particles[i].color.r, particles[i].color.g,
                         particles[i].color.b, (byte) (alpha * 255));
                 }
-                spriteRenderer.SetParticles(particles, count);
+                particleSystem.SetParticles(particles, count);
             }
         } else if (age >= lifespan) {
             Discard();
@@ -180,11 +180,11 @@ public class Projectile : MonoBehaviour, IDestructible {
 
         // If AI ship hits player (not environment).
         Unit unit = collider.GetComponent<Unit>();
-        bool colliderOriginIsPlayer = unit && unit.IsPlayerShipUnit();
+        bool targetIsPlayer = unit && unit.IsPlayerShipUnit();
 
         bool evade = false;
         // Enemy shots can miss the player, with chance missChance.
-        if (!originIsPlayer && colliderOriginIsPlayer && BonusManager.Instance.missChance > 0 &&
+        if (!originIsPlayer && targetIsPlayer && BonusManager.Instance.missChance > 0 &&
             Random.value <= BonusManager.Instance.missChance
         ) {
             evade = true;
@@ -223,7 +223,7 @@ public class Projectile : MonoBehaviour, IDestructible {
         // Determine stun based on bonus
         bool stun = false;
         // Stun is tried only when a player shot destroys a non-heart unit of an enemy.
-        if (destroyed && originIsPlayer && !colliderOriginIsPlayer && !(unit is Heart)) {
+        if (destroyed && originIsPlayer && !targetIsPlayer && !(unit is Heart)) {
             float stunChance = BonusManager.Instance.stunChance;
             if (originLauncherCount > 0) {
                 stunChance /= originLauncherCount;

@@ -26,9 +26,9 @@ public class ProjectileMissileMega : ProjectileMissile {
             return;
         }
 
-        Shield ownerShield = collider.GetComponent<Shield>();
-        if (ownerShield) {
-            Unit parentUnit = ownerShield.GetParentUnit();
+        Shield shield = collider.GetComponent<Shield>();
+        if (shield) {
+            Unit parentUnit = shield.GetParentUnit();
             if (parentUnit.Cluster == origin.Cluster) {
                 return;
             }

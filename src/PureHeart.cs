@@ -34,9 +34,9 @@ public class PureHeart : Heart
         // last, and a level count of 4 or less makes the divisor zero.
         int levelGroup = Level / 3;
         int levelGroupMax = (Global.Instance.levelCount - 1) / 3;
-        float laperSize = (float)levelGroup / levelGroupMax;
+        float levelGroupFraction = (float)levelGroup / levelGroupMax;
 
-        float hitDiff = laperSize * Mathf.Abs(hitsStart - hitsEnd);
+        float hitDiff = levelGroupFraction * Mathf.Abs(hitsStart - hitsEnd);
         // Blends between hitsStart and hitsEnd either way: with 5 and 2 at the halfway group, 5 -
         // round(1.5) = 3 hits.
         int requiredHits = hitsStart > hitsEnd ? hitsStart - Mathf.RoundToInt(hitDiff) : hitsStart + Mathf.RoundToInt(hitDiff);

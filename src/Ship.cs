@@ -28,8 +28,8 @@ public class Ship : Cluster {
     if (playLaserSound) {
       // The highest requested level wins. Levels 0-2 give "Laser Level 1" and 3-5 give "Laser
       // Level 2"; level 7 gives "Laser Level 3".
-      var laserLevel = "Laser Level " + (playLaserLevel / 3 + 1);
-      MasterAudio.PlaySound3DAtTransformAndForget(laserLevel, transform);
+      var laserSoundName = "Laser Level " + (playLaserLevel / 3 + 1);
+      MasterAudio.PlaySound3DAtTransformAndForget(laserSoundName, transform);
       playLaserSound = false;
       // Reset so that next frame's maximum only counts next frame's requests.
       playLaserLevel = 0;

@@ -45,9 +45,9 @@ public class StageVariation : MonoBehaviour {
 		if (Global.Instance.SandboxMode)
 			return;
 		DisableStageSpecificObjects();
-		GameObject stagePrefab = stageSpecificObjects[stage];
-		if (stagePrefab) {
-			stagePrefab.SetActive(true);
+		GameObject stageObject = stageSpecificObjects[stage];
+		if (stageObject) {
+			stageObject.SetActive(true);
 		}
 		RandomSelection();
 	}
@@ -57,9 +57,9 @@ public class StageVariation : MonoBehaviour {
 		// The maximum is exclusive, so any entry can be picked. The array needs at least one
 		// entry.
 		randomSelection = Random.Range(0, randomlySelectedObjects.Length);
-		GameObject randomPrefab = randomlySelectedObjects[randomSelection];
-		if (randomPrefab) {
-			randomPrefab.SetActive(true);
+		GameObject randomObject = randomlySelectedObjects[randomSelection];
+		if (randomObject) {
+			randomObject.SetActive(true);
 		}
 	}
 
@@ -68,9 +68,9 @@ public class StageVariation : MonoBehaviour {
 		// Cycles with wraparound: with 3 entries, 2 goes to 0.
 		randomSelection = (randomSelection + 1) % randomlySelectedObjects.Length;
 		print (randomSelection);
-		GameObject randomPrefab = randomlySelectedObjects[randomSelection];
-		if (randomPrefab) {
-			randomPrefab.SetActive(true);
+		GameObject randomObject = randomlySelectedObjects[randomSelection];
+		if (randomObject) {
+			randomObject.SetActive(true);
 		}
 	}
 

@@ -164,9 +164,9 @@ public class ThrusterUni : Unit
 		angles.Add(0.0f);
 		// Angle of the anchor from the cluster centre; A and D are offset 90 degrees either side
 		// of it so they turn the craft.
-		var ninetyDegreesTest = Mathf.Atan2((float)anchor.x, (float)anchor.y);
-		angles.Add(ninetyDegreesTest + Mathf.PI / 2.0f);
-		angles.Add(ninetyDegreesTest - Mathf.PI / 2.0f);
+		var anchorAngle = Mathf.Atan2((float)anchor.x, (float)anchor.y);
+		angles.Add(anchorAngle + Mathf.PI / 2.0f);
+		angles.Add(anchorAngle - Mathf.PI / 2.0f);
 		angles.Add(Mathf.PI / 2.0f);
 		angles.Add(-Mathf.PI / 2.0f);
 

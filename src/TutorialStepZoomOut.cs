@@ -16,9 +16,9 @@ public class TutorialStepZoomOut : TutorialStep {
 
     if (monitor) {
       
-      float projectedSize = Mathf.Abs(Camera.main.transform.position.z - Global.Instance.cameraZMin);
+      float zoomDistance = Mathf.Abs(Camera.main.transform.position.z - Global.Instance.cameraZMin);
       // For example, a range of -10 to -60 with camera at -15 gives 5/50 = 0.1.
-      float ratio = projectedSize / Mathf.Abs(Global.Instance.cameraZMax - Global.Instance.cameraZMin);
+      float ratio = zoomDistance / Mathf.Abs(Global.Instance.cameraZMax - Global.Instance.cameraZMin);
 
       if (ratio <= maxZoom) {
         Complete();

@@ -55,7 +55,7 @@ public class UiControlMap : MonoBehaviour {
       Event e = Event.current;
       if (e.type == EventType.KeyDown || e.type == EventType.MouseDown) {
         bool okToApply = true;
-        KeyCode k = KeyCode.None;
+        KeyCode newKey = KeyCode.None;
 
         // Escape can never be bound; it always cancels.
         if (e.keyCode == KeyCode.Escape) {
@@ -66,17 +66,17 @@ public class UiControlMap : MonoBehaviour {
         } else if (e.keyCode == KeyCode.Backspace) {
 
           // Backspace clears the binding to None.
-          k = KeyCode.None;
+          newKey = KeyCode.None;
 
         } else if (e.isKey) {
 
           // Directly got a key.
-          k = e.keyCode;
+          newKey = e.keyCode;
 
         } else if (e.isMouse) {
 
           // Translate mouse button.
-          k = (KeyCode) ((int) KeyCode.Mouse0 + Event.current.button);
+          newKey = (KeyCode) ((int) KeyCode.Mouse0 + Event.current.button);
 
         }
 
@@ -84,11 +84,11 @@ public class UiControlMap : MonoBehaviour {
 
           // Look for mapping on other functions, and clear it (unless it's "none").
           foreach (ControlMapping mapping in ControlMap.Instance.mappings) {
-            if (mapping.CurrentMapping == k) {
+            if (mapping.CurrentMapping == newKey) {
               mapping.CurrentMapping = KeyCode.None;
               mapping.uiControlMapping.UpdateText();
             }
-            if (mapping.CurrentAltMapping == k) {
+            if (mapping.CurrentAltMapping == newKey) {
               mapping.CurrentAltMapping = KeyCode.None;
               mapping.uiAltControlMapping.UpdateText();
             }
@@ -96,9 +96,9 @@ public class UiControlMap : MonoBehaviour {
           
           // OK, apply.
           if (!editingAlt) {
-            currentlyEditing.mapping.CurrentMapping = k;
+            currentlyEditing.mapping.CurrentMapping = newKey;
           } else {
-            currentlyEditing.mapping.CurrentAltMapping = k;
+            currentlyEditing.mapping.CurrentAltMapping = newKey;
           }
 
         }

@@ -64,10 +64,10 @@ public class UiGameOver : MonoBehaviour {
     }
 
     // Unlocks?
-    int unlocked = UnlockManager.Instance.GetNewKitCount();
+    int newKitCount = UnlockManager.Instance.GetNewKitCount();
     // Sandbox runs never announce kit unlocks.
-    if (unlocked > 0 && !Global.Instance.SandboxMode) {
-      kitSelectDescription.text = unlocked + " kit(s) unlocked!";
+    if (newKitCount > 0 && !Global.Instance.SandboxMode) {
+      kitSelectDescription.text = newKitCount + " kit(s) unlocked!";
     } else {
       kitSelectDescription.text = string.Empty;
     }

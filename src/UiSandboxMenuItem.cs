@@ -25,19 +25,18 @@ public class UiSandboxMenuItem : MonoBehaviour {
             unlocked = PersistentState.Instance.HighestStageReached >= unlockRequirementStage;
         } else {
         // Check if any AIs have this item unlocked. Scanning allKitProgress and PlayerPrefs, because allKitProgress stops saving after 5 AI kits unlocked.
-            bool c1 = PersistentState.Instance.allKitProgress[unlockRequirementKit.savedGameName].highStage >= unlockRequirementStage;
+            bool kitReachedStage = PersistentState.Instance.allKitProgress[unlockRequirementKit.savedGameName].highStage >= unlockRequirementStage;
             // A missing PlayerPrefs key gives -1, which fails any requirement of stage 0 or more.
-            bool c2 = PlayerPrefs.GetInt(unlockRequirementKit.savedGameName + "HighStage", -1) >= unlockRequirementStage;
-            unlocked = c1 || c2;
+            bool prefsReachedStage = PlayerPrefs.GetInt(unlockRequirementKit.savedGameName + "HighStage", -1) >= unlockRequirementStage;
+            unlocked = kitReachedStage || prefsReachedStage;
         }
 
         // Check if the player has this item unlocked.
-        bool c3 = PersistentState.Instance.allSandboxMenuItemData[serializedName].unlocked;
-        bool c4 = PlayerPrefs.GetInt(serializedName, -1) == 1;
-        bool c5 = c3 || c4;
+        bool previouslyUnlocked = PersistentState.Instance.allSandboxMenuItemData[serializedName].unlocked;
+        bool unlockedInPrefs = PlayerPrefs.GetInt(serializedName, -1) == 1;
         // Unlocking only latches on: once any source says unlocked, the saved state stays
         // unlocked.
-        unlocked = c5 || unlocked;
+        unlocked = previouslyUnlocked || unlockedInPrefs || unlocked;
 
         PersistentState.Instance.allSandboxMenuItemData[serializedName].unlocked = unlocked;
 
@@ -47,20 +46,20 @@ public class UiSandboxMenuItem : MonoBehaviour {
             // unlockRequirementStage is zero-based; stage 0 is shown as "Stage 1" and must index
             // into levelNames.
             var levelName = Global.Instance.levelNames[unlockRequirementStage];
-            var s = "Reach " + levelName + " (Stage " + (unlockRequirementStage + 1) + ") with ";
+            var requirement = "Reach " + levelName + " (Stage " + (unlockRequirementStage + 1) + ") with ";
             if (unlockRequirementKit) {
-                s += unlockRequirementKit.externalName;
+                requirement += unlockRequirementKit.externalName;
             } else {
-                s += "any kit";
+                requirement += "any kit";
             }
-            s += " to unlock";
-            unlockRequirementText.text = s;
+            requirement += " to unlock";
+            unlockRequirementText.text = requirement;
         }
 
         // Locked items stay visible but every child control is disabled.
         Selectable[] selectables = GetComponentsInChildren<Selectable>();
-        foreach (var s in selectables) {
-            s.interactable = unlocked;
+        foreach (var selectable in selectables) {
+            selectable.interactable = unlocked;
         }
 
     }

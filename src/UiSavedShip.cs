@@ -29,9 +29,9 @@ public class UiSavedShip : MonoBehaviour {
     /// file must be set before Start runs; the blueprint is read from disk once per button.
     /// </summary>
     void Start() {
-        var s = File.ReadAllText(file);
+        var blueprintText = File.ReadAllText(file);
         blueprint = new ShipBlueprint();
-        blueprint.ReadFromString(s);
+        blueprint.ReadFromString(blueprintText);
 
         // Clicking after the read ensures the history view gets a loaded blueprint.
         if (startClicked) {

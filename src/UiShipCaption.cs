@@ -37,16 +37,16 @@ public class UiShipCaption : Blip {
             Destroy(child.gameObject);
         }
         // Make new display list of bonuses
-        var gList = ship.GetUpgradeGirders();
-        var bonusNames = new Dictionary<string, int>();
-        foreach (var g in gList) {
-            if (bonusNames.ContainsKey(g.bonus.name)) {
-                bonusNames[g.bonus.name]++;
+        var upgradeGirders = ship.GetUpgradeGirders();
+        var bonusCounts = new Dictionary<string, int>();
+        foreach (var girder in upgradeGirders) {
+            if (bonusCounts.ContainsKey(girder.bonus.name)) {
+                bonusCounts[girder.bonus.name]++;
             } else {
-                bonusNames.Add(g.bonus.name, 1);
+                bonusCounts.Add(girder.bonus.name, 1);
             }
         }
-        foreach (var b in bonusNames) {
+        foreach (var b in bonusCounts) {
             var newBonus = Instantiate(shipCaptionBonusPrefab) as UiShipCaptionBonus;
             newBonus.transform.SetParent(bonusList.transform, false);
             var bonus = BonusManager.Instance.GetBonus(b.Key);

@@ -54,14 +54,14 @@ public class UiShipHistory : MonoBehaviour {
     List<ShipBlueprint> history;
     int index;
 
-    List<FileInfo> fileInfo = new List<FileInfo>();
+    List<FileInfo> shipFiles = new List<FileInfo>();
     ShipBlueprint currentBlueprint;
     string currentPath;
     int savedShipListStart;
     /// <summary>
     /// Page size: each page shows at most 8 saved ships.
     /// </summary>
-    int savedShipListCount = 8;
+    int savedShipPageSize = 8;
 
     float delayTimer;
     /// <summary>
@@ -160,9 +160,8 @@ public class UiShipHistory : MonoBehaviour {
         }
 
         // Save the generated file ID, overwrite files that contain the old ID
-        var newBlueprint = currentBlueprint;
-        newBlueprint.publishedFileId = publishedFileId.m_PublishedFileId;
-        print(newBlueprint.publishedFileId);
+        currentBlueprint.publishedFileId = publishedFileId.m_PublishedFileId;
+        print(currentBlueprint.publishedFileId);
         // Overwrites the upload copy so the uploaded file contains its own published ID.
         SaveBlueprintToFile(currentBlueprint, true, uploadDir, currentBlueprint.GetFileName());
         if (viewState == ViewState.savedShips) {
@@ -171,21 +170,21 @@ public class UiShipHistory : MonoBehaviour {
             PersistentState.Instance.SaveShipHistory();
         }
 
-        string title = newBlueprint.GetFileNameWithoutExtension();
-        if (newBlueprint.customName != null && newBlueprint.customName != string.Empty) {
-            title = newBlueprint.customName;
+        string title = currentBlueprint.GetFileNameWithoutExtension();
+        if (currentBlueprint.customName != null && currentBlueprint.customName != string.Empty) {
+            title = currentBlueprint.customName;
         }
 
         // Set Workshop item metadata
         var updateHandle = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), publishedFileId);
         SteamUGC.SetItemContent(updateHandle, uploadDir + "/");
         SteamUGC.SetItemTitle(updateHandle, title);
-        SteamUGC.SetItemDescription(updateHandle, newBlueprint.GetFileName());
+        SteamUGC.SetItemDescription(updateHandle, currentBlueprint.GetFileName());
         // Items start private; the player changes visibility on the Workshop page.
         SteamUGC.SetItemVisibility(updateHandle, ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPrivate);
-        SteamUGC.SetItemPreview(updateHandle, newBlueprint.GetScreenshotPath());
+        SteamUGC.SetItemPreview(updateHandle, currentBlueprint.GetScreenshotPath());
 
-        var submitUpdateCall = SteamUGC.SubmitItemUpdate(updateHandle, newBlueprint.GetFileName());
+        var submitUpdateCall = SteamUGC.SubmitItemUpdate(updateHandle, currentBlueprint.GetFileName());
         submitItemUpdate.Set(submitUpdateCall);
         return;
     }
@@ -420,8 +419,8 @@ public class UiShipHistory : MonoBehaviour {
         }
         var directoryInfo = new DirectoryInfo(path);
         // Newest writes first, so a freshly saved or renamed ship heads the list.
-        fileInfo = directoryInfo.GetFiles("*" + shipExtension).OrderByDescending(f => f.LastWriteTime).ToList(); //list of all files in savedShipDir with shipExtension filetype, sorted by save time
-        hasSavedShips = fileInfo.Count > 0;
+        shipFiles = directoryInfo.GetFiles("*" + shipExtension).OrderByDescending(f => f.LastWriteTime).ToList(); //list of all files in savedShipDir with shipExtension filetype, sorted by save time
+        hasSavedShips = shipFiles.Count > 0;
         savedShipView.SetActive(hasSavedShips);
         savedShipList.gameObject.SetActive(hasSavedShips);
         noSavedShips.gameObject.SetActive(!hasSavedShips);
@@ -462,7 +461,7 @@ public class UiShipHistory : MonoBehaviour {
         // existing folder add files.
         PublishedFileId_t[] subscribedIDs = new PublishedFileId_t[numSubscribed];
         SteamUGC.GetSubscribedItems(subscribedIDs, numSubscribed);
-        fileInfo.Clear();
+        shipFiles.Clear();
 
         ulong sizeOnDisk;
         string installFolder;
@@ -474,19 +473,19 @@ public class UiShipHistory : MonoBehaviour {
             if (success) {
                 var directoryInfo = new DirectoryInfo(installFolder);
                 if (directoryInfo.Exists) {
-                    var sortedCfsList = directoryInfo.GetFiles("*" + shipExtension).OrderByDescending(f => f.LastWriteTime).ToArray(); //list of all files in savedShipDir with shipExtension filetype, sorted by save time
-                    fileInfo.AddRange(sortedCfsList);
+                    var sortedShipFiles = directoryInfo.GetFiles("*" + shipExtension).OrderByDescending(f => f.LastWriteTime).ToArray(); //list of all files in installFolder with shipExtension filetype, sorted by save time
+                    shipFiles.AddRange(sortedShipFiles);
                 }
             }
         }
 
-        var hasSubscribedShips = fileInfo.Count > 0;
+        var hasSubscribedShips = shipFiles.Count > 0;
         noSubscribedShips.gameObject.SetActive(!hasSubscribedShips);
         select.interactable = hasSubscribedShips;
 
         // Reverse the order to put the most recently added item at the top (assuming internal calls to SteamUGC use order of subscription)
         if (hasSubscribedShips) {
-            fileInfo.Reverse();
+            shipFiles.Reverse();
         } else {
             UnsetCurrentBlueprint();
             shareButton.gameObject.SetActive(false);
@@ -508,9 +507,9 @@ public class UiShipHistory : MonoBehaviour {
         }
 
         // Show a page of saved ships
-        var end = Mathf.Min(savedShipListStart + savedShipListCount - 1, fileInfo.Count - 1);
+        var end = Mathf.Min(savedShipListStart + savedShipPageSize - 1, shipFiles.Count - 1);
         for (int i = savedShipListStart; i <= end; i++) {
-            var info = fileInfo[i];
+            var info = shipFiles[i];
             var newUiSavedShip = Instantiate(savedShipPrefab) as UiSavedShip;
             newUiSavedShip.transform.SetParent(savedShipList, false);
             newUiSavedShip.file = info.FullName;
@@ -521,17 +520,17 @@ public class UiShipHistory : MonoBehaviour {
             }
         }
         prevSavedShipSetButton.interactable = savedShipListStart > 0;
-        nextSavedShipSetButton.interactable = end < fileInfo.Count - 1;
+        nextSavedShipSetButton.interactable = end < shipFiles.Count - 1;
     }
 
     public void PrevSavedShipSet() {
-        savedShipListStart = Mathf.Max(savedShipListStart - savedShipListCount, 0);
+        savedShipListStart = Mathf.Max(savedShipListStart - savedShipPageSize, 0);
         RefreshSavedShipList();
     }
 
     public void NextSavedShipSet() {
         // Clamped to the last file so a page never starts past the list.
-        savedShipListStart = Mathf.Min(savedShipListStart + savedShipListCount, fileInfo.Count - 1);
+        savedShipListStart = Mathf.Min(savedShipListStart + savedShipPageSize, shipFiles.Count - 1);
         RefreshSavedShipList();
     }
 

@@ -21,10 +21,10 @@ public class UiUnitCaption : Blip
 		bool isGirderUpgrade = unit is GirderUpgrade;
 		if (isGirderUpgrade)
 		{
-			var page = unit as GirderUpgrade;
-			bonusIcon.sprite = page.bonus.uiIcon;
-			bonusName.text = page.bonus.nickname;
-			bonusDescription.text = page.bonus.description;
+			var girderUpgrade = unit as GirderUpgrade;
+			bonusIcon.sprite = girderUpgrade.bonus.uiIcon;
+			bonusName.text = girderUpgrade.bonus.nickname;
+			bonusDescription.text = girderUpgrade.bonus.description;
 		}
 
 		bonusIcon.gameObject.SetActive(isGirderUpgrade);

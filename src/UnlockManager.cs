@@ -76,9 +76,9 @@ public class UnlockManager : MonoBehaviour
 		// Pre-create all unlockable units
 		if (Global.Instance.poolUnits)
 		{
-			foreach (var listholder in scheduledUnits)
+			foreach (var listHolder in scheduledUnits)
 			{
-				foreach (var unlockable in listholder.list)
+				foreach (var unlockable in listHolder.list)
 				{
 					ObjectPoolManager.Instance.PoolObject(unlockable.prefab.gameObject);
 				}
@@ -531,11 +531,11 @@ public class UnlockManager : MonoBehaviour
 		{
 			// Create filtered list of primaries to use as first choice
 			List<UnlockableUnit> primaries = new List<UnlockableUnit>();
-			foreach (var girder in units)
+			foreach (var candidate in units)
 			{
-				if (!girder.prefab.secondary)
+				if (!candidate.prefab.secondary)
 				{
-					primaries.Add(girder);
+					primaries.Add(candidate);
 				}
 			}
 
@@ -553,7 +553,7 @@ public class UnlockManager : MonoBehaviour
 				}
 			}
 
-			bool usingCheck = false;
+			bool primaryPicked = false;
 
 			// The first pick comes from primaries only, so a non-secondary unit leads when one
 			// exists; that pick may duplicate a rare unit already in the result.
@@ -561,9 +561,9 @@ public class UnlockManager : MonoBehaviour
 			{
 				UnlockableUnit unit;
 
-				if (!usingCheck)
+				if (!primaryPicked)
 				{
-					usingCheck = true;
+					primaryPicked = true;
 					unit = PickUnit(primaries);
 				}
 				else
