@@ -840,8 +840,7 @@ public class Global : MonoBehaviour
 			// is made each frame.
 			if (chatTimer <= 0.0f)
 			{
-				bool success = TryLowPriChatter();
-				if (success == true)
+				if (TryLowPriChatter())
 				{
 					chatTimer = Random.Range(chatFrequencyMin, chatFrequencyMax);
 				}
@@ -1037,7 +1036,7 @@ public class Global : MonoBehaviour
 					Vector2 position = new Vector2(transform.position.x + offsetX, transform.position.y + offsetY);
 					Quaternion rotation = Quaternion.Euler(0.0f, 0.0f, Random.Range(0, 360));
 
-					if (CanSpawnAiAtPosition(position, population.spawnClearRadius))
+					if (CanSpawnAtPosition(position, population.spawnClearRadius))
 					{
 
 						// decide whether to mark this a high-level ship
@@ -1077,25 +1076,25 @@ public class Global : MonoBehaviour
 							// applies.
 							if (Random.value > highLevelProb)
 							{ // low level ship; favor ships just below stage
-								int s1 = Stage;
-								int s2 = Mathf.Max(population.aiLowLevelRange, 0);
+								int baseLevel = Stage;
+								int levelRange = Mathf.Max(population.aiLowLevelRange, 0);
 								// Cubing biases the roll toward 0, which keeps most ships close to
 								// the stage. For example, Stage 5, range 3 and a roll of 0.5 give
 								// 5 - 3*0.125 = 4.625, which rounds to 5. The lowest reachable
 								// level is Stage - range, before clamping.
-								float s3 = Mathf.Pow(Random.value, 3f);
-								level = Mathf.RoundToInt(s1 - s2 * s3);
+								float bias = Mathf.Pow(Random.value, 3f);
+								level = Mathf.RoundToInt(baseLevel - levelRange * bias);
 							}
 							else
 							{ // high level ship; favor ships just above stage
-								int s1 = Stage + 1;
-								int s2 = Mathf.Max(population.aiHighLevelRange - 1, 0);
+								int baseLevel = Stage + 1;
+								int levelRange = Mathf.Max(population.aiHighLevelRange - 1, 0);
 								// For example, Stage 5, range 3 and a roll of 0.9 give 6 + 2*0.729
 								// = 7.458, which rounds to 7. The result spans Stage+1 to
 								// Stage+range, then gets clamped to the last level below
 								// Peacekeeper.
-								float s3 = Mathf.Pow(Random.value, 3f);
-								level = Mathf.RoundToInt(s1 + s2 * s3);
+								float bias = Mathf.Pow(Random.value, 3f);
+								level = Mathf.RoundToInt(baseLevel + levelRange * bias);
 							}
 
 							level = Mathf.Clamp(level, 0, levelCount - 1);
@@ -1295,7 +1294,7 @@ public class Global : MonoBehaviour
 		}
 	}
 
-	private void ClearSpawnObject()
+	private void ClearSpawnedObjects()
 	{
 		if (CurrentScenario == null)
 		{
@@ -1388,7 +1387,7 @@ public class Global : MonoBehaviour
 			}
 		}
 		
-		if (clear && !CanSpawnAiAtPosition(position, objectRadius))
+		if (clear && !CanSpawnAtPosition(position, objectRadius))
 		{
 			clear = false;
 		}
@@ -1405,7 +1404,7 @@ public class Global : MonoBehaviour
 
 
 
-	private bool CanSpawnAiAtPosition(Vector2 position, float radius)
+	private bool CanSpawnAtPosition(Vector2 position, float radius)
 	{
 
 		// A one-slot buffer is enough because only the presence of any overlap matters, not how
@@ -1497,8 +1496,8 @@ public class Global : MonoBehaviour
 
 		if (aiOptions.Count > 0)
 		{
-			AIShip chat = aiOptions[Random.Range(0, aiOptions.Count)];
-			return chat.RandomChatter();
+			AIShip speaker = aiOptions[Random.Range(0, aiOptions.Count)];
+			return speaker.RandomChatter();
 		}
 
 		return false;
@@ -2192,7 +2191,7 @@ public class Global : MonoBehaviour
 		// Enemies and stage objects are removed only after the player's units are hidden, just
 		// before the next stage starts.
 		RemoveAllEnemies();
-		ClearSpawnObject();
+		ClearSpawnedObjects();
 		StartStage();
 
 
@@ -2679,20 +2678,20 @@ public class Global : MonoBehaviour
 
 	public void ShakeCamera(Vector3 amount, float time)
 	{
-		GameObject g = SceneReferences.Instance.cameraShakeTarget;
+		GameObject shakeTarget = SceneReferences.Instance.cameraShakeTarget;
 
 		// The previous shake is stopped and the target reset, so overlapping shakes do not leave
 		// the camera offset. UpdateCamera follows this target's x and y.
-		g.transform.position = Vector3.zero;
+		shakeTarget.transform.position = Vector3.zero;
 
-		iTween.Stop(g, "ShakePosition");
+		iTween.Stop(shakeTarget, "ShakePosition");
 
 		Hashtable parameters = new Hashtable();
 		parameters.Add("name", "CameraShake");
 		parameters.Add("amount", amount);
 		parameters.Add("time", time);
 
-		iTween.ShakePosition(g, parameters);
+		iTween.ShakePosition(shakeTarget, parameters);
 	}
 	
 	public void CreditsDismissed()
